@@ -1,0 +1,125 @@
+using Prireto.Transitware.DataAccess.Domain.Config;
+using Prireto.Transitware.DataAccess.Interfaces;
+using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
+using Prireto.Transitware.DataAccess.PostgreSQL.Extensions;
+using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;
+using Prireto.Transitware.Domain.Config;
+using Microsoft.Extensions.Logging;
+using ConnectedEquipment = Prireto.Transitware.Domain.Config.ConnectedEquipment;
+
+namespace Prireto.Transitware.DataAccess.PostgreSQL.Services;
+
+/// <summary>
+/// Reads and writes connected equipment records in the config data context.
+/// </summary>
+public class TransitwareConfigDataServices : ITransitwareConfigDataServices
+{
+    private ITransitwareConfigDataContextFactory _repository;
+    private readonly ILogger<TransitwareConfigDataServices> _logger;
+
+    public TransitwareConfigDataServices(ITransitwareConfigDataContextFactory configDataContextFactory,
+        ILoggerFactory loggerFactory)
+    {
+        _repository = configDataContextFactory;
+        _logger = loggerFactory.CreateLogger<TransitwareConfigDataServices>();
+    }
+
+
+
+    /// <summary>
+    /// Always returns an empty list; nothing is read from the database.
+    /// </summary>
+    public IList<SoftwareProduct> LoadSoftwareProducts()
+    {
+        return new List<SoftwareProduct>();
+    }
+
+    public Task<IList<SoftwareProduct>> LoadSoftwareProductsAsync()
+    {
+        throw new NotImplementedException();
+    }
+
+
+
+    public IList<ConnectedEquipment> LoadConnectedEquipment()
+    {
+        using var repo = _repository.Create(nameof(LoadConnectedEquipment));
+        // The first ToList runs the query, so the mapping to domain objects happens in memory
+        // rather than being translated to SQL.
+        return repo.ConnectedEquipment.ToList().Select(item => item.ToConnectedEquipment()).ToList();
+    }
+
+    public Task<IList<ConnectedEquipment>> LoadConnectedEquipmentAsync()
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Upsert keyed on messaging address: a matching record is updated only when it differs,
+    /// otherwise a new one is added. Each item is saved on its own, so if one fails, the items
+    /// before it stay stored.
+    /// </summary>
+    public void SaveConnectedEquipment(IList<ConnectedEquipment> connectedEquipmentItems)
+    {
+        using var repo = _repository.Create(nameof(SaveConnectedEquipment));
+        foreach (var connectedEquipmentItem in connectedEquipmentItems)
+        {
+            var existingItem = repo.ConnectedEquipment.FirstOrDefault(item =>
+                item.MqttAddress == connectedEquipmentItem.MqttAddress);
+            if (existingItem != null)
+            {
+                DoUpdateConnectedEquipmentWhereNeeded(repo, existingItem, connectedEquipmentItem);
+            }
+            else
+            {
+                DoAddNewConnectedEquipment(repo, connectedEquipmentItem);
+            }
+        }
+    }
+
+    public SoftwareProduct LoadSoftwareProductByProductNo(string productNo)
+    {
+        using var repo = _repository.Create(nameof(LoadSoftwareProductByProductNo));
+        var dbEntity = repo.SoftwareProducts.FirstOrDefault(item => item.ProductNo == productNo);
+        return null;
+    }
+
+    /// <summary>
+    /// Returns an empty string for a null, empty or whitespace serial number, and also when no
+    /// device matches. With duplicate serial numbers, the first match wins.
+    /// </summary>
+    public string GetBaseAddressBySerialNo(string serialNo)
+    {
+        if (string.IsNullOrWhiteSpace(serialNo))
+        {
+            return string.Empty;
+        }
+
+        using var repo = _repository.Create(nameof(GetBaseAddressBySerialNo));
+        var dbItem = repo.ConnectedEquipment.FirstOrDefault(item => item.SerialNo == serialNo);
+        return dbItem != null ? dbItem.MqttAddress : string.Empty;
+    }
+
+
+    /// <summary>
+    /// Saves only when NeedsUpdating reports a difference, so unchanged items cause no database
+    /// write.
+    /// </summary>
+    private void DoUpdateConnectedEquipmentWhereNeeded(TransitwareConfigDataContext repo, ConnectedEquipmentDto existingItem, ConnectedEquipment connectedEquipment)
+    {
+        var newItem = connectedEquipment.ToConnectedEquipmentDto();
+        if (existingItem.NeedsUpdating(newItem))
+        {
+            existingItem.UpdateFromSource(newItem);
+            repo.SaveChanges();
+        }
+    }
+
+    private void DoAddNewConnectedEquipment(TransitwareConfigDataContext repo, ConnectedEquipment connectedEquipment)
+    {
+        var newItem = connectedEquipment.ToConnectedEquipmentDto();
+        repo.ConnectedEquipment.Add(newItem);
+        repo.SaveChanges();
+    }
+
+}
