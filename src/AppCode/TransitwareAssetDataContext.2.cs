@@ -7,7 +7,6 @@ using Prireto.Common.DataAccess.PostgreSQL;
 using Prireto.Transitware.DataAccess.Domain.Asset;
 using Prireto.Transitware.DataAccess.PostgreSQL.Mappings;
 using Prireto.Transitware.DataAccess.PostgreSQL.Mappings.Asset;
-using Prireto.Transitware.DataAccess.Seeding;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Npgsql;
@@ -16,7 +15,7 @@ using System.Collections.Generic;
 namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
 
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
-public class TransitwareAssetDataContext : PostgreSQLDbContext
+public partial class TransitwareAssetDataContext : PostgreSQLDbContext
 {
     #region DbSets
 

@@ -2,7 +2,6 @@ using Prireto.Common.DataAccess;
 using Prireto.Common.DataAccess.Interfaces;
 using Prireto.Common.DataAccess.PostgreSQL;
 using Prireto.Transitware.DataAccess.Domain.Asset;
-using Prireto.Transitware.Domain.Security;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Npgsql;
@@ -13,18 +12,8 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
     /// Asset-side context exposing system configurations, asset types, vehicles and product types
     /// and categories as queryable sets.
     /// </summary>
-    public class TransitwareAssetDataContext : SystemDataContext
+    public partial class TransitwareAssetDataContext : PostgreSQLDbContext
     {
-        public DbSet<SystemConfigurationDto> SystemConfigurations { get; set; }
-
-        public DbSet<AssetTypeDto> AssetTypes { get; set; }
-
-        public DbSet<VehicleDto> Vehicles { get; set; }
-
-        public DbSet<ProductTypeDto> ProductTypes { get; set; }
-        
-        public DbSet<ProductCategoryDto> ProductCategories { get; set; }
-
         /// <summary>
         /// Used for migration and database creation.
         /// </summary>

@@ -4,11 +4,11 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
-using Prireto.Common.Core.Data;
 using Prireto.Common.DataAccess.Interfaces;
 using Prireto.Common.DataAccess.PostgreSQL;
 using Prireto.Transitware.DataAccess.Domain.Campaign;
 using Prireto.Transitware.DataAccess.Domain.Portal;
+using Prireto.Transitware.DataAccess.PostgreSQL.Extensions;
 using Prireto.Transitware.DataAccess.PostgreSQL.Mappings.Portal;
 using Prireto.Transitware.Domain.Campaign;
 using Microsoft.EntityFrameworkCore;
@@ -119,47 +119,40 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
 
         #region DoLoad
 
-        /// <summary>
-        /// Returns a new empty list, so callers get an empty list rather than null. The connection
-        /// is not used.
-        /// </summary>
         private IList<DeviceCampaignInfo> DoLoadDeviceCampaignInfo(DbConnection dbConnection)
         {
-            var result = new List<DeviceCampaignInfo>();
-
-            return result;
+            return DoLoadDeviceCampaignInfoAsync(dbConnection, _selectAllDeviceCampaignInfoSql, null).GetAwaiter().GetResult();
         }
 
         private IList<DeviceCampaignInfo> DoLoadDeviceCampaignInfoByVehicle(DbConnection dbConnection, long vehicleId)
         {
-            var result = new List<DeviceCampaignInfo>();
-
-            return result;
+            return DoLoadDeviceCampaignInfoAsync(dbConnection, _selectDeviceCampaignInfoByVehicleSql, vehicleId).GetAwaiter().GetResult();
         }
 
         private Task<IList<DeviceCampaignInfo>> DoLoadDeviceCampaignInfoAsync(DbConnection dbConnection)
         {
-            var result = new List<DeviceCampaignInfo>();
-
-            return Task.FromResult((IList<DeviceCampaignInfo>)result);
+            return DoLoadDeviceCampaignInfoAsync(dbConnection, _selectAllDeviceCampaignInfoSql, null);
         }
 
         private Task<IList<DeviceCampaignInfo>> DoLoadDeviceCampaignInfoByVehicleAsync(DbConnection dbConnection, long vehicleId)
         {
-            var result = new List<DeviceCampaignInfo>();
-
-            return Task.FromResult((IList<DeviceCampaignInfo>)result);
+            return DoLoadDeviceCampaignInfoAsync(dbConnection, _selectDeviceCampaignInfoByVehicleSql, vehicleId);
         }
 
-        private async Task<IList<CampaignDto>> DoLoadCampaignsAsync(DbConnection dbConnection)
+        private async Task<IList<DeviceCampaignInfo>> DoLoadDeviceCampaignInfoAsync(DbConnection dbConnection, string sql, long? vehicleId)
         {
-            var result = new List<CampaignDto>();
+            var result = new List<DeviceCampaignInfo>();
 
-            // Reads every row of campaign_by_device_latest into CampaignDto instances through
-            // UpdateFrom.
+            // Reads every row of campaign_by_device_latest that the SQL selects into
+            // DeviceCampaignInfo instances through UpdateFrom.
             await using (var command = dbConnection.CreateCommand())
             {
-                command.CommandText = _selectAllDeviceCampaignInfoSql;
+                command.CommandText = sql;
+                if (vehicleId.HasValue)
+                {
+                    command.Parameters.Add(new NpgsqlParameter("p_vehicle_id", vehicleId.Value));
+                }
+
                 // CloseConnection closes dbConnection when the reader is disposed, so the
                 // connection cannot be reused after this call.
                 await using (var reader = await command.ExecuteReaderAsync(System.Data.CommandBehavior.CloseConnection))
@@ -172,9 +165,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
 
                     while (await reader.ReadAsync())
                     {
-                        var dto = new CampaignDto();
-                        dto.UpdateFrom(reader);
-                        result.Add(dto);
+                        var info = new DeviceCampaignInfo();
+                        info.UpdateFrom(reader);
+                        result.Add(info);
                     }
                 }
             }

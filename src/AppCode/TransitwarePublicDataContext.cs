@@ -9,11 +9,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Domain = Prireto.Transitware.DataAccess.Domain.Public;
 using PublicDomain = Prireto.Common.DataAccess.Domain;
 
 namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
 {
+    using Domain = Prireto.Transitware.DataAccess.Domain.Public;
     public class TransitwarePublicDataContext : PostgreSQLDbContext
     {
         public DbSet<Domain.LexiconMap> LexiconMaps { get; set; }

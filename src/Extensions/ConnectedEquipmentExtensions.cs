@@ -58,5 +58,14 @@ public static class ConnectedEquipmentExtensions
 
         return destination;
     }
+
+    public static SoftwareProduct ToSoftwareProduct(this SoftwareProductDto source)
+    {
+        return new SoftwareProduct
+        {
+            Id = source.Id,
+            ProductNo = source.ProductNo
+        };
+    }
     #endregion
 }

@@ -1,15 +1,8 @@
-using Prireto.Common.Core.Interfaces;
 using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
-using Prireto.Transitware.DataAccess.PostgreSQL.Domain;
 using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;
-using Prireto.Common.DataAccess.Domain.SignalR;
 using Prireto.Integration.MQTT.DataAccess;
 using Prireto.Transitware.DataAccess;
-using Prireto.Transitware.DataAccess.Domain.Common;
-using Prireto.Transitware.DataAccess.Domain.Contract;
-using Prireto.Transitware.DataAccess.Domain.File;
 using Prireto.Transitware.DataAccess.Interfaces;
-using Prireto.Transitware.DataAccess.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Prireto.Common.Core;
-using Prireto.Common.Core.Interfaces;
 using Prireto.Transitware.DataAccess.Domain.Asset;
 using Prireto.Transitware.DataAccess.Interfaces;
 using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;

@@ -1,5 +1,4 @@
 using Prireto.Common.Core;
-using Prireto.Common.DataAccess.Domain.Enums;
 using Prireto.Transitware.DataAccess.Domain.Asset;
 using Prireto.Transitware.DataAccess.Interfaces;
 using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;

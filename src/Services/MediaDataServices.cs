@@ -105,7 +105,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 if (result == null)
                     return Response<Media?>.Error("Media not found", nameof(UpdateAsync));
 
-                if (string.IsNullOrEmpty(model.Value))
+                if (!string.IsNullOrEmpty(model.Value))
                 {
                     result.Value = model.Value;
                     result.FileSize = model.FileSize;

@@ -1,6 +1,5 @@
 using Prireto.Common.Core;
 using Prireto.Common.DataAccess.Domain;
-using Prireto.Transitware.DataAccess.Constants;
 using Prireto.Transitware.DataAccess.Interfaces;
 using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
 using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;

@@ -272,16 +272,15 @@ public class ProductTypeDataServices : IProductTypeDataServices
     /// </summary>
     private static void ResetIdSequence(TransitwareAssetDataContext repo)
     {
-        // Note: temporary hack
-        var productTypesCount = repo.ProductTypes.Count();
+        var lastProductTypeId = repo.ProductTypes.Select(x => (int?)x.Id).Max() ?? 0;
 
         // Opening the connection explicitly keeps it open for the raw command; EF would otherwise
         // manage it only around its own queries.
         repo.Database.OpenConnection();
         using (var command = repo.Database.GetDbConnection().CreateCommand())
         {
-            // Force ProductType id sequence to not be dependable on actually existing records..
-            command.CommandText = $"ALTER SEQUENCE asset.product_type_id_seq RESTART WITH {productTypesCount + 1}";
+            // The sequence restarts after the highest remaining id.
+            command.CommandText = $"ALTER SEQUENCE asset.product_type_id_seq RESTART WITH {lastProductTypeId + 1}";
             command.ExecuteNonQuery();
 
             repo.Database.CloseConnection();
@@ -290,15 +289,14 @@ public class ProductTypeDataServices : IProductTypeDataServices
 
     private static async Task ResetIdSequenceAsync(TransitwareAssetDataContext repo)
     {
-        // Note: temporary hack
-        var productTypesCount = repo.ProductTypes.Count();
+        var lastProductTypeId = repo.ProductTypes.Select(x => (int?)x.Id).Max() ?? 0;
 
         await repo.Database.OpenConnectionAsync();
 
         await using var command = repo.Database.GetDbConnection().CreateCommand();
 
-        // Force ProductType id sequence to not be dependable on actually existing records..
-        command.CommandText = $"ALTER SEQUENCE asset.product_type_id_seq RESTART WITH {productTypesCount + 1}";
+        // The sequence restarts after the highest remaining id.
+        command.CommandText = $"ALTER SEQUENCE asset.product_type_id_seq RESTART WITH {lastProductTypeId + 1}";
         await command.ExecuteNonQueryAsync();
 
         // Closes the connection opened above; EF tracks explicit opens and closes in pairs.

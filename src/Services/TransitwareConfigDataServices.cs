@@ -4,6 +4,7 @@ using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
 using Prireto.Transitware.DataAccess.PostgreSQL.Extensions;
 using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;
 using Prireto.Transitware.Domain.Config;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ConnectedEquipment = Prireto.Transitware.Domain.Config.ConnectedEquipment;
 
@@ -26,17 +27,16 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 
 
 
-    /// <summary>
-    /// Always returns an empty list; nothing is read from the database.
-    /// </summary>
     public IList<SoftwareProduct> LoadSoftwareProducts()
     {
-        return new List<SoftwareProduct>();
+        using var repo = _repository.Create(nameof(LoadSoftwareProducts));
+        return repo.SoftwareProducts.ToList().Select(item => item.ToSoftwareProduct()).ToList();
     }
 
-    public Task<IList<SoftwareProduct>> LoadSoftwareProductsAsync()
+    public async Task<IList<SoftwareProduct>> LoadSoftwareProductsAsync()
     {
-        throw new NotImplementedException();
+        await using var repo = _repository.Create(nameof(LoadSoftwareProductsAsync));
+        return (await repo.SoftwareProducts.ToListAsync()).Select(item => item.ToSoftwareProduct()).ToList();
     }
 
 
@@ -49,9 +49,10 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
         return repo.ConnectedEquipment.ToList().Select(item => item.ToConnectedEquipment()).ToList();
     }
 
-    public Task<IList<ConnectedEquipment>> LoadConnectedEquipmentAsync()
+    public async Task<IList<ConnectedEquipment>> LoadConnectedEquipmentAsync()
     {
-        throw new NotImplementedException();
+        await using var repo = _repository.Create(nameof(LoadConnectedEquipmentAsync));
+        return (await repo.ConnectedEquipment.ToListAsync()).Select(item => item.ToConnectedEquipment()).ToList();
     }
 
     /// <summary>
@@ -81,7 +82,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
     {
         using var repo = _repository.Create(nameof(LoadSoftwareProductByProductNo));
         var dbEntity = repo.SoftwareProducts.FirstOrDefault(item => item.ProductNo == productNo);
-        return null;
+        return dbEntity?.ToSoftwareProduct();
     }
 
     /// <summary>

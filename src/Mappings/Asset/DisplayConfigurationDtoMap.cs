@@ -9,7 +9,7 @@ public class DisplayConfigurationDtoMap : EntityTypeConfiguration<DisplayConfigu
 {
     protected override void BaseConfigure(EntityTypeBuilder<DisplayConfigurationDto> builder)
     {
-        builder.ToTable("display_configuration");
+        builder.ToTable("display");
         
         builder.HasKey(x => x.Id);
         

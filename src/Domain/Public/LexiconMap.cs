@@ -1,0 +1,21 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Prireto.Transitware.DataAccess.Domain.Public;
+
+/// <summary>
+/// Row of lexicon_map: a text-replacement rule (OldChars becomes NewChars), unique by OldChars.
+/// Type holds a <see cref="LexiconMapType"/> name.
+/// </summary>
+public class LexiconMap : BaseDto
+{
+    public long Id { get; set; }
+    public string OldChars { get; set; }
+    public string NewChars { get; set; }
+    public string Type { get; set; }
+    public string Description { get; set; }
+    public bool IsActive { get; set; }
+
+    /// <summary>Local time of the last change (written with DateTime.Now).</summary>
+    [Column(TypeName = "timestamp without time zone")]
+    public DateTime LastUpdated { get; set; } = DateTime.Now;
+}

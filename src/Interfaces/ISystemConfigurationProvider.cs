@@ -1,0 +1,7 @@
+namespace Prireto.Transitware.DataAccess.Interfaces;
+
+public interface ISystemConfigurationProvider
+{
+    int GetTotalProducts(int configId, int? productTypeId);
+    void Refresh();
+}

@@ -1,0 +1,22 @@
+CREATE TABLE IF NOT EXISTS analytic.proof_of_play (
+    id text NOT NULL,
+    vehicle_id text,
+    campaign_id text,
+    campaign_name text,
+    campaign_type text,
+    window_played text,
+    content_source text,
+    route_line text,
+    route_color text,
+    start_time integer,
+    start_gps text,
+    stop_point_start text,
+    stop_time integer,
+    stop_gps text,
+    stop_point_stop text,
+    total_seconds integer,
+    is_on_route boolean NOT NULL,
+    created_at timestamp with time zone NOT NULL DEFAULT now(),
+    vehicle_id_parsed text GENERATED ALWAYS AS (split_part(vehicle_id, '-', 2)) STORED,
+    CONSTRAINT pk_proof_of_play PRIMARY KEY (id)
+);
