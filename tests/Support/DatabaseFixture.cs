@@ -88,3 +88,6 @@ public class ConnectionStringProvider(string connectionString) : IConnectionStri
 {
     public string GetConnectionString() => connectionString;
 }
+
+/// <summary>A database of its own with no structures.</summary>
+public class EmptyDatabaseFixture() : DatabaseFixture(false);
