@@ -5,9 +5,9 @@ namespace Prireto.Transitware.DataAccess.Interfaces;
 
 public interface IMediaDataServices
 {
-    Task<Response<IList<Media>?>> GetAllAsync();
-    Task<Response<Media?>> AddAsync(Media model);
+    Task<Response<IList<Media>>> GetAllAsync();
+    Task<Response<Media>> AddAsync(Media model);
     Task<Response<bool>> DeleteAsync(long id);
-    Task<Response<Media?>> GetByIdAsync(long id);
-    Task<Response<Media?>> UpdateAsync(long id, Media model);
+    Task<Response<Media>> GetByIdAsync(long id);
+    Task<Response<Media>> UpdateAsync(long id, Media model);
 }
