@@ -144,7 +144,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 await repo.Vehicles.AddAsync(vehicle);
                 await repo.SaveChangesAsync();
 
-
+                vehicle.AssetType = _assetTypeProvider.GetAssetType(vehicle.Id);
                 _vehicleProvider.SetVehicle(vehicle);
 
                 stopwatch.Stop();

@@ -65,13 +65,4 @@ public class AssetTypeDto : BaseDto
         (nameof(OverallQuantity), OverallQuantity),
         (nameof(MinVehicleNo), MinVehicleNo),
         (nameof(MaxVehicleNo), MaxVehicleNo));
-
-    /// <summary>A detached copy of the scalars, with no configuration and no vehicles.</summary>
-    internal AssetTypeDto CopyWithoutVehicles()
-    {
-        var copy = (AssetTypeDto)MemberwiseClone();
-        copy.Config = null;
-        copy.Vehicles = [];
-        return copy;
-    }
 }

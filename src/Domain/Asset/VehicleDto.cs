@@ -24,13 +24,14 @@ public class VehicleDto : BaseDto
     public string R1IpAddress { get; set; }
 
     /// <summary>
-    /// Detached copy; its asset type is a copy with an empty vehicle list, so attaching the clone
-    /// to a context does not reach the cached vehicle it came from.
+    /// Detached copy without its asset type: attaching the clone then tracks no asset type, whose
+    /// detaching would also detach (cascade) every tracked vehicle of that type, the clone included.
+    /// Callers set the asset type again from the asset type provider after saving.
     /// </summary>
     public VehicleDto Clone()
     {
         var clone = (VehicleDto)MemberwiseClone();
-        clone.AssetType = AssetType?.CopyWithoutVehicles();
+        clone.AssetType = null;
         clone.Products = [.. Products];
         return clone;
     }
