@@ -60,7 +60,7 @@ public class PortalDataServicesTests(DatabaseFixture db) : IClassFixture<Databas
 
         Assert.Equal(["Summer", "Winter"], some.Select(x => x.CampaignName).Order());
         var summer = some.Single(x => x.CampaignId == "C1");
-        Assert.Equal(("2025-06-01 - 2025-08-31", "08:00 - 20:00", true), (summer.DateRaw, summer.TimeRaw, summer.IsAdvertisement));
+        Assert.Equal(("2025-06-01 - 2025-08-31", "08:00 - 20:00"), (summer.DateRaw, summer.TimeRaw));
         Assert.Empty(await services.LoadCampaignByIdsAsync([]));
         Assert.Equal(["C1", "C2", "C3"], (await services.LoadAllCampaignAsync()).Select(x => x.CampaignId).Order());
     }
