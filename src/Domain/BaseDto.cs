@@ -13,8 +13,8 @@ public abstract class BaseDto
     public DateTime LastUpdate { get; set; } = DateTime.UtcNow;
 
     /// <summary>
-    /// Makes every DateTime property UTC: converted from local time when <paramref name="isLocal"/>
-    /// is true, else labelled as UTC with its clock value kept.
+    /// Makes every DateTime property UTC: a value that is not UTC yet is converted from local time
+    /// when <paramref name="isLocal"/> is true, else labelled as UTC with its clock value kept.
     /// </summary>
     public void SetKindUtc(bool isLocal = false)
     {
@@ -28,7 +28,7 @@ public abstract class BaseDto
 
             if (property.GetValue(this) is DateTime value)
             {
-                property.SetValue(this, isLocal
+                property.SetValue(this, isLocal && value.Kind != DateTimeKind.Utc
                     ? DateTime.SpecifyKind(value, DateTimeKind.Local).ToUniversalTime()
                     : DateTime.SpecifyKind(value, DateTimeKind.Utc));
             }

@@ -112,11 +112,8 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                     result.FileType = model.FileType;
                 }
 
-                // These assignments always run, so Value is overwritten whatever the branch above
-                // did.
                 result.Name = model.Name;
                 result.Type = model.Type.ToString();
-                result.Value = model.Value;
                 result.Description = model.Description;
 
                 result.LastUpdate = DateTime.Now;

@@ -46,9 +46,10 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                     return Response<bool>.Error("Data cannot be empty", "UpdateAsync");
 
                 // The bulk delete below runs immediately against the database, outside
-                // SaveChangesAsync, with no transaction here; if the later save fails, the old
-                // rows stay deleted.
+                // SaveChangesAsync, so it shares one transaction with the save; if the save fails,
+                // the old rows are kept.
                 await using var context = _dataContextFactory.Create("UpdateAsync");
+                await using var transaction = await context.Database.BeginTransactionAsync();
 
                 // Extract EntityType from the first model (assuming all models belong to the same EntityType)
                 var entityType = models[0].EntityType;
@@ -68,6 +69,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 await context.MediaObjectMappings.AddRangeAsync(models);
 
                 await context.SaveChangesAsync();
+                await transaction.CommitAsync();
 
                 return Response<bool>.Success(true, "", "UpdateAsync");
             }
@@ -144,10 +146,8 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             {
                 // Remove all existing mediaobjectmapping records for the target stops
                 var stopIds = data.Select(x => x.StopId).ToList();
-                // Matches on EntityId alone, with no EntityType filter, so mappings of any entity
-                // type whose id equals a stop id are also removed.
                 var existingMappings = await context.MediaObjectMappings
-                    .Where(x => stopIds.Contains(x.EntityId))
+                    .Where(x => stopIds.Contains(x.EntityId) && x.EntityType == "Stop")
                     .ToListAsync();
                 context.MediaObjectMappings.RemoveRange(existingMappings);
 

@@ -194,11 +194,11 @@ public class SystemDataContext : PostgreSQLDbContext, ISystemDataContext
         var qualified = Qualify(schemaName, table);
         foreach (var column in LoadInsertableColumns(connection, schemaName, table))
         {
+            // A table with no rows keeps its sequence, so an identity that starts at 100 still does.
             var sequence = Query(connection, "SELECT pg_get_serial_sequence($1, $2)", qualified, column).FirstOrDefault();
             if (sequence != null)
             {
-                Execute(connection,
-                    $"SELECT setval('{sequence.Replace("'", "''")}', COALESCE(MAX({Quote(column)}), 1), MAX({Quote(column)}) IS NOT NULL) FROM {qualified}");
+                Query(connection, $"SELECT setval($1, MAX({Quote(column)}))::text FROM {qualified} HAVING MAX({Quote(column)}) IS NOT NULL", sequence);
             }
         }
     }

@@ -19,6 +19,8 @@ public class AssetTypeDataServicesTests(DatabaseFixture db) : IClassFixture<Data
         var createdAsync = await Services.CreateAssetTypeAsync(NewType("Async"));
         Assert.True(created.IsSuccess && createdAsync.IsSuccess);
         Assert.NotEqual(created.Value.Id, createdAsync.Value.Id);
+        const string createDates = "SELECT string_agg(create_date::text, ',' ORDER BY id) FROM asset.asset_type";
+        var createdAt = db.Scalar(createDates);
 
         var change = NewType("Sync");
         change.Id = created.Value.Id;
@@ -32,6 +34,7 @@ public class AssetTypeDataServicesTests(DatabaseFixture db) : IClassFixture<Data
         var second = (await Services.GetAssetTypeByIdAsync(createdAsync.Value.Id)).Value;
         Assert.Equal(("Sync", "Volvo", (string)null), (first.Type, first.Brand, first.FleetIds));
         Assert.Equal(("Sync", "Volvo", "7,9"), (second.Type, second.Brand, second.FleetIds));
+        Assert.Equal(createdAt, db.Scalar(createDates));
 
         Assert.Equal(ResponseLevel.Error, Services.GetAssetTypeById(9999).ResponseLevel);
         Assert.Equal(ResponseLevel.Error, (await Services.GetAssetTypeByIdAsync(9999)).ResponseLevel);

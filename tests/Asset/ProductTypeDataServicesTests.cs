@@ -48,6 +48,8 @@ public class ProductTypeDataServicesTests(ProductTypeDatabase db) : IClassFixtur
         var created = Services.CreateProductType(NewType("poe")).Value;
         var createdAsync = (await Services.CreateProductTypeAsync(NewType("vcg"))).Value;
         Assert.NotEqual(created.Id, createdAsync.Id);
+        const string createDates = "SELECT string_agg(create_date::text, ',' ORDER BY id) FROM asset.product_type";
+        var createdAt = db.Scalar(createDates);
 
         created.Description = "switch";
         Assert.True(Services.UpdateProductType(created).IsSuccess);
@@ -56,6 +58,7 @@ public class ProductTypeDataServicesTests(ProductTypeDatabase db) : IClassFixtur
 
         Assert.Equal(["poe switch", "vcg gateway"],
             new[] { created.Id, createdAsync.Id }.Select(id => Services.GetProductTypeById(id).Value).Select(x => $"{x.Alias} {x.Description}"));
+        Assert.Equal(createdAt, db.Scalar(createDates));
     }
 
     [Fact]

@@ -112,10 +112,11 @@ public class VehicleDataServicesTests(VehicleDatabase db) : IClassFixture<Vehicl
         Assert.True((await services.SaveVehicleAsync(new VehicleDto { Id = "320", AssetTypeId = 3 })).IsSuccess);
         Assert.Equal(3, Column("asset_type_id", "320"));
         Assert.Equal("Default", (await services.GetVehicleByIdAsync("320")).Value.AssetType.Type);
+        var created = Column("create_date", "320");
 
         var saved = await services.SaveVehicleAsync(new VehicleDto { Id = "320", AssetTypeId = 1, Depo = "East" }, includePropsFromOnboardingFile: true);
         Assert.True(saved.IsSuccess, saved.Message);
-        Assert.Equal((1, "East"), ((int)Column("asset_type_id", "320"), (string)Column("depo", "320")));
+        Assert.Equal((1, "East", created), ((int)Column("asset_type_id", "320"), (string)Column("depo", "320"), Column("create_date", "320")));
         Assert.Equal("East", (await services.GetVehicleByIdAsync("320")).Value.Depo);
     }
 

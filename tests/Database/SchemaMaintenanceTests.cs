@@ -108,8 +108,9 @@ public class ExportImportTests(DatabaseFixture db) : IClassFixture<DatabaseFixtu
 
         Assert.True(File.Exists(Path.Combine(dir, "software_product.csv")));
         Assert.Equal("SP-1|SP,2", db.Scalar("SELECT string_agg(product_no, '|' ORDER BY id) FROM config.software_product"));
-        // The id sequence moved past the imported ids.
+        // The id sequence moved past the imported ids; an empty table's identity still starts at 100.
         Assert.Equal(3L, db.Scalar("INSERT INTO config.software_product (product_no) VALUES ('SP-3') RETURNING id"));
+        Assert.Equal(100L, db.Scalar("INSERT INTO config.device_cpu_health_status (device_info_request_result_id, time_stamp) VALUES (1, now()) RETURNING id"));
         Directory.Delete(dir, true);
     }
 }

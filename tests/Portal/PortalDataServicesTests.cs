@@ -60,9 +60,14 @@ public class PortalDataServicesTests(DatabaseFixture db) : IClassFixture<Databas
 
         Assert.Equal(["Summer", "Winter"], some.Select(x => x.CampaignName).Order());
         var summer = some.Single(x => x.CampaignId == "C1");
-        Assert.Equal(("2025-06-01 - 2025-08-31", "08:00 - 20:00"), (summer.DateRaw, summer.TimeRaw));
+        Assert.Equal(("2025-06-01 - 2025-08-31", "08:00 - 20:00", true, false), (summer.DateRaw, summer.TimeRaw, summer.IsAdvertisement, summer.IsInternal));
+        Assert.Equal((new DateTime(2025, 8, 31), new TimeSpan(8, 0, 0), false), (summer.EndDate, summer.StartTime, summer.IsActiveCampaign));
+        var winter = some.Single(x => x.CampaignId == "C3");
+        Assert.Equal((new DateTime(2025, 12, 1), new DateTime(2025, 12, 1), (TimeSpan?)null), (winter.StartDate, winter.EndDate, winter.EndTime));
         Assert.Empty(await services.LoadCampaignByIdsAsync([]));
-        Assert.Equal(["C1", "C2", "C3"], (await services.LoadAllCampaignAsync()).Select(x => x.CampaignId).Order());
+        var all = await services.LoadAllCampaignAsync();
+        Assert.Equal(["C1", "C2", "C3"], all.Select(x => x.CampaignId).Order());
+        Assert.Equal((true, true), (all.Single(x => x.CampaignId == "C2").IsInternal, all.Single(x => x.CampaignId == "C2").IsActiveCampaign));
     }
 
     [Fact]

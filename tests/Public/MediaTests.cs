@@ -58,7 +58,7 @@ public class MediaDataServicesTests(DatabaseFixture db) : IClassFixture<Database
         await services.UpdateAsync(id, new Media { Name = "map2", Type = "Image", Value = "", FileSize = 0, FileType = null });
 
         var stored = (await services.GetByIdAsync(id)).Value;
-        Assert.Equal(("map2", 10L, "image/png"), (stored.Name, stored.FileSize, stored.FileType));
+        Assert.Equal(("map2", "map.png", 10L, "image/png"), (stored.Name, stored.Value, stored.FileSize, stored.FileType));
         Assert.Equal(ResponseLevel.Error, (await services.UpdateAsync(-1, MediaData.Media("x"))).ResponseLevel);
         Assert.Equal(ResponseLevel.Error, (await services.DeleteAsync(-1)).ResponseLevel);
     }
@@ -141,6 +141,7 @@ public class MediaObjectMappingDataServicesTests(DatabaseFixture db) : IClassFix
         Assert.Single((await services.GetByEntityIdAsync("Z-1", "Route")).Value);
         Assert.Equal(["Z-1", "Z-2"], (await services.GetAllAsync("Zone")).Value.Select(x => x.EntityId).Order());
         Assert.Equal(ResponseLevel.Error, (await services.UpdateAsync("Z-1", [])).ResponseLevel);
+        Assert.Equal(ResponseLevel.Error, (await services.UpdateAsync("Z-1", [MediaData.Mapping("Zone", -1, 1)])).ResponseLevel);
         Assert.Single((await services.GetByEntityIdAsync("Z-1", "Zone")).Value);
 
         Assert.True((await services.DeleteAsync(zone.Id)).IsSuccess);
@@ -155,8 +156,9 @@ public class MediaObjectMappingDataServicesTests(DatabaseFixture db) : IClassFix
         var a = await MediaData.PropertyAsync(db, "c");
         var b = await MediaData.PropertyAsync(db, "d");
         await services.UpdateAsync("STOP-1", [MediaData.Mapping("Stop", a.Id, 1)]);
+        await services.UpdateAsync("STOP-1", [MediaData.Mapping("Route", b.Id, 1)]);
         string Stored(string stop) => db.Scalar("SELECT string_agg(media_property_id || ':' || sequence, ',' ORDER BY sequence) " +
-            $"FROM public.media_object_mapping WHERE entity_id = '{stop}'") as string;
+            $"FROM public.media_object_mapping WHERE entity_id = '{stop}' AND entity_type = 'Stop'") as string;
 
         var result = await services.ProcessAndUpdateStopsWithTransaction(
         [
@@ -167,6 +169,7 @@ public class MediaObjectMappingDataServicesTests(DatabaseFixture db) : IClassFix
         Assert.True(result.IsSuccess);
         Assert.Equal([("STOP-1", 2), ("STOP-2", 1)], result.Value.Select(x => (x.StopId, x.PropertiesCount)));
         Assert.Equal($"{b.Id}:1,{a.Id}:2", Stored("STOP-1"));
+        Assert.Single((await services.GetByEntityIdAsync("STOP-1", "Route")).Value);
 
         var failed = await services.ProcessAndUpdateStopsWithTransaction(
         [
