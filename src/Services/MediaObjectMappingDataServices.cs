@@ -46,7 +46,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                     return Response<bool>.Error("Data cannot be empty", "UpdateAsync");
 
                 // The bulk delete below runs immediately against the database, outside
-                // SaveChangesAsync, so it shares one transaction with the save; if the save fails,
+                // SaveChangesAsync; it shares one transaction with the save, so if the save fails,
                 // the old rows are kept.
                 await using var context = _dataContextFactory.Create("UpdateAsync");
                 await using var transaction = await context.Database.BeginTransactionAsync();
