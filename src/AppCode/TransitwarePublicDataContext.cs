@@ -85,10 +85,10 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
             {
                 // The handler runs for any notification on this connection. Only one channel is
                 // listened to, so every notification triggers a reload, and the payload is
-                // ignored.
+                // ignored. A failed reload is logged, and the next notification tries again.
                 connection.Notification += async (_, args) =>
                 {
-                    await refreshAsync();
+                    await RefreshOrLogAsync(refreshAsync);
                 };
 
                 await using var command = new NpgsqlCommand("LISTEN lexicon_map_changed;", connection);
@@ -120,7 +120,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
                 // channel.
                 connection.Notification += async (_, args) =>
                 {
-                    await refreshAsync();
+                    await RefreshOrLogAsync(refreshAsync);
                 };
 
                 await using var command = new NpgsqlCommand("LISTEN media_object_mapping_changed;", connection);
@@ -135,6 +135,22 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.AppCode
             {
                 if (connection != null)
                     await connection.DisposeAsync();
+            }
+        }
+
+        /// <summary>
+        /// The notification handlers run unobserved, so an exception escaping one would end the
+        /// process.
+        /// </summary>
+        private async Task RefreshOrLogAsync(Func<Task> refreshAsync)
+        {
+            try
+            {
+                await refreshAsync();
+            }
+            catch (Exception ex)
+            {
+                LoggerFactory?.CreateLogger<TransitwarePublicDataContext>().LogError(ex, "Refresh after a change notification failed");
             }
         }
     }

@@ -67,7 +67,7 @@ public static class AssetTypeDtoExtensions
             // Only the first two parts of a "/" separated service type are kept.
             var serviceTypeList = serviceType.SplitAndTrimByDelimiter("/");
             thisItem.ServiceType1 = serviceTypeList[0];
-            if (serviceTypeList.Count == 2)
+            if (serviceTypeList.Count >= 2)
                 thisItem.ServiceType2 = serviceTypeList[1];
         }
 

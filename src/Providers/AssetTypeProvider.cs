@@ -26,6 +26,9 @@ public class AssetTypeProvider : IAssetTypeProvider
     private volatile IList<AssetTypeDto> _assetTypes = [];
     private Dictionary<int, AssetTypeDto> _assetTypeById = [];
     private readonly ConcurrentDictionary<string, int> _cache = [];
+    // Held while the lists are swapped and while a lookup reads them and fills the cache, so a
+    // lookup never mixes the old and the new asset types.
+    private readonly object _lock = new();
 
     public AssetTypeProvider(
         ITransitwareAssetDataContextFactory dataContextFactory,
@@ -71,11 +74,13 @@ public class AssetTypeProvider : IAssetTypeProvider
                 assetType.FleetIdSet = assetType.FleetIds.SplitAndTrimByDelimiter(",").ToHashSet();
             }
         }
-        _assetTypes = assetTypes;
-        _assetTypeById = assetTypes.ToDictionary(at => at.Id);
-        // Cleared last because cached ids point into the old by-id map; a stale id could miss in
-        // the new map.
-        _cache.Clear();
+        lock (_lock)
+        {
+            _assetTypes = assetTypes;
+            _assetTypeById = assetTypes.ToDictionary(at => at.Id);
+            // Cached ids point into the old by-id map, so the cache is cleared with the swap.
+            _cache.Clear();
+        }
     }
 
     /// <summary>
@@ -84,35 +89,38 @@ public class AssetTypeProvider : IAssetTypeProvider
     /// </summary>
     private AssetTypeDto DoGetAssetType(string vehicleId)
     {
-        if (_cache.TryGetValue(vehicleId, out var id))
+        lock (_lock)
         {
-            return _assetTypeById[id];
-        }
-        foreach (var assetType in _assetTypes)
-        {
-            if (assetType is
-                {
-                    MinVehicleNo: not null, MaxVehicleNo: not null
-                } type)
+            if (_cache.TryGetValue(vehicleId, out var id))
             {
-                // A non-numeric vehicle id becomes 0, so "A12" only matches a range that includes
-                // 0.
-                if (!vehicleId.ToInteger(0).IsBetween(type.MinVehicleNo.Value, type.MaxVehicleNo.Value))
+                return _assetTypeById[id];
+            }
+            foreach (var assetType in _assetTypes)
+            {
+                if (assetType is
+                    {
+                        MinVehicleNo: not null, MaxVehicleNo: not null
+                    } type)
                 {
-                    continue;
+                    // A non-numeric vehicle id becomes 0, so "A12" only matches a range that includes
+                    // 0.
+                    if (!vehicleId.ToInteger(0).IsBetween(type.MinVehicleNo.Value, type.MaxVehicleNo.Value))
+                    {
+                        continue;
+                    }
+                    _cache[vehicleId] = type.Id;
+                    return type;
                 }
-                _cache[vehicleId] = type.Id;
-                return type;
+                if (assetType.FleetIdSet.Contains(vehicleId))
+                {
+                    _cache[vehicleId] = assetType.Id;
+                    return assetType;
+                }
             }
-            if (assetType.FleetIdSet.Contains(vehicleId))
-            {
-                _cache[vehicleId] = assetType.Id;
-                return assetType;
-            }
+            // Unmatched ids are cached too, so repeated unknown vehicles skip the scan; this throws if
+            // the default id has no row.
+            _cache[vehicleId] = _defaultAssetTypeId;
+            return _assetTypeById[_defaultAssetTypeId];
         }
-        // Unmatched ids are cached too, so repeated unknown vehicles skip the scan; this throws if
-        // the default id has no row.
-        _cache[vehicleId] = _defaultAssetTypeId;
-        return _assetTypeById[_defaultAssetTypeId];
     }
 }

@@ -100,7 +100,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
                 if (_vehicleTripIndex.TryGetValue(vehicleLabel, out var previousTripId) &&
                     !string.Equals(previousTripId, newTripId))
                 {
-                    EvictShapeJourneyStops(vehicleLabel);
+                    EvictShapeJourneyStops(previousTripId);
                     _stopMonitoring.TryRemove(vehicleLabel, out _);
                 }
             }
@@ -186,12 +186,12 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
         /// Removes all shared-cache entries keyed to the specified trip.
         /// Called when a vehicle moves to a new trip mid-cycle.
         /// </summary>
-        private void EvictShapeJourneyStops(string vehicleLabel)
+        private void EvictShapeJourneyStops(string tripId)
         {
             // Keys is a snapshot copy, so removing entries inside the loop is allowed.
             foreach (var key in _shapeJourneyStops.Keys)
             {
-                if (key.TripId.Equals(vehicleLabel, StringComparison.OrdinalIgnoreCase))
+                if (key.TripId.Equals(tripId, StringComparison.OrdinalIgnoreCase))
                     _shapeJourneyStops.TryRemove(key, out _);
             }
         }

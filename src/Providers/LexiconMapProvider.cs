@@ -50,7 +50,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
 
             using var scope = _scopeFactory.CreateScope();
             var contextFactory = scope.ServiceProvider.GetRequiredService<ITransitwarePublicDataContextFactory>();
-            var context = contextFactory.Create("Refresh");
+            using var context = contextFactory.Create("Refresh");
 
             var dbMappings = context.LexiconMaps.AsNoTracking().ToList();
             UpdateRules(dbMappings);
@@ -67,7 +67,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
 
             await using var scope = _scopeFactory.CreateAsyncScope();
             var contextFactory = scope.ServiceProvider.GetRequiredService<ITransitwarePublicDataContextFactory>();
-            var context = contextFactory.Create("RefreshAsync");
+            await using var context = contextFactory.Create("RefreshAsync");
             var dbMappings = await context.LexiconMaps.AsNoTracking().ToListAsync();
             UpdateRules(dbMappings);
         }

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Prireto.Transitware.DataAccess.Interfaces;
 using Prireto.Transitware.DataAccess.PostgreSQL.AppCode;
 using Prireto.Transitware.DataAccess.PostgreSQL.Interfaces;
@@ -13,7 +14,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
     {
         private readonly ITransitwareAssetDataContextFactory _dataContextFactory;
         private volatile IReadOnlyList<SystemConfigurationDto> _configurations = new List<SystemConfigurationDto>();
-        private readonly Dictionary<(int configId, int? productTypeId), int> _totalProductsCache = new();
+        private readonly ConcurrentDictionary<(int configId, int? productTypeId), int> _totalProductsCache = new();
 
         public SystemConfigurationProvider(ITransitwareAssetDataContextFactory dataContextFactory)
         {
@@ -32,12 +33,14 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
             
             // Sums Quantity over matching rows; no match stores 0. For example, rows with
             // quantities 3 and 4 store 7.
-            _totalProductsCache[(configId, productTypeId)] = _configurations
+            // The total is returned as computed: a Refresh on another thread may clear the memo
+            // at any time.
+            var total = _totalProductsCache[(configId, productTypeId)] = _configurations
                 .Where((x => x.ConfigId == configId && x.ProductTypeId == productTypeId))
                 .Select((x => x.Quantity))
                 .Sum();
             
-            return _totalProductsCache[(configId, productTypeId)];
+            return total;
         }
 
         public void Refresh()

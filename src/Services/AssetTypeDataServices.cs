@@ -430,6 +430,10 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // continue right after it. Example: after deleting Id 7 when Ids 1, 2 and 5 remain,
             // the next insert gets 6. If the table is now empty, the nullable cast makes Max
             // return null, the value falls back to 0, and the sequence restarts at 1.
+            // The table stays locked until the reset commits: a create waits for it, and the
+            // highest id is read only after every uncommitted create has ended.
+            using var transaction = repo.Database.BeginTransaction();
+            repo.Database.ExecuteSqlRaw("LOCK TABLE asset.asset_type IN EXCLUSIVE MODE");
             var lastAssetTypeId = repo.AssetTypes.Select(x => (int?)x.Id).Max() ?? 0;
             // The connection is opened by hand because the raw command runs on the context's own
             // DbConnection, which EF Core otherwise opens only for its own queries.
@@ -443,18 +447,22 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 command.ExecuteNonQuery();
                 repo.Database.CloseConnection();
             }
+            transaction.Commit();
         }
 
         private static async Task ResetIdSequenceAsync(TransitwareAssetDataContext repo)
         {
             // The Max query runs synchronously here too. The rest of the reset matches
             // ResetIdSequence.
+            await using var transaction = await repo.Database.BeginTransactionAsync();
+            await repo.Database.ExecuteSqlRawAsync("LOCK TABLE asset.asset_type IN EXCLUSIVE MODE");
             var lastAssetTypeId = repo.AssetTypes.Select(x => (int?)x.Id).Max() ?? 0;
             await repo.Database.OpenConnectionAsync();
             await using var command = repo.Database.GetDbConnection().CreateCommand();
             command.CommandText = $"ALTER SEQUENCE asset.asset_type_id_seq RESTART WITH {lastAssetTypeId + 1}";
             await command.ExecuteNonQueryAsync();
             await repo.Database.CloseConnectionAsync();
+            await transaction.CommitAsync();
         }
 
         #endregion

@@ -52,15 +52,15 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				var dto = uploadRequest.ToCctvUploadRequestDto();
 				dto.SetKindUtc();
 
+				using var transaction = repo.Database.BeginTransaction();
 				repo.UploadRequests.Add(dto);
 				// The request is saved first so the database assigns dto.Id, which every file row
 				// needs as its foreign key; adding files before this save would link them to an
 				// unset id.
 				repo.SaveChanges();
 
-				// Files are written in a second SaveChanges, so a failure here leaves the request
-				// row stored without its files and a later call with the same key will not add
-				// them, since the request already exists.
+				// Files are written in a second SaveChanges, in the same transaction, so a failure
+				// here stores no request either and a later call with the same key saves it whole.
 				foreach (var fileList in uploadRequest.FileList)
 				{
 					var fileDto = uploadRequest.ToCctvUploadRequestFileDto(fileList, dto.Id);
@@ -70,6 +70,7 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				}
 
 				repo.SaveChanges();
+				transaction.Commit();
 			}
 
 			// Success returns the incoming object, not what was stored, so the database id is not
@@ -97,9 +98,10 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				var dto = uploadRequest.ToCctvUploadRequestDto();
 				dto.SetKindUtc();
 
+				await using var transaction = await repo.Database.BeginTransactionAsync();
 				repo.UploadRequests.Add(dto);
-				// Same two-step save as the synchronous version: the request id must exist before
-				// the file rows reference it.
+				// Same two-step save in one transaction as the synchronous version: the request id
+				// must exist before the file rows reference it.
 				await repo.SaveChangesAsync();
 
 				foreach (var fileList in uploadRequest.FileList)
@@ -111,6 +113,7 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				}
 
 				await repo.SaveChangesAsync();
+				await transaction.CommitAsync();
 			}
 
 			return Response<CctvUploadRequest>.Success(uploadRequest);

@@ -269,7 +269,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             {
                 using var repo = _dataContextFactory.Create("UpdateLastOnlineAsync");
 
-                // Set statement_timeout to 5 seconds for this batch update to prevent server hangs
+                // Set statement_timeout to 5 seconds for this batch update to prevent server hangs;
+                // the connection is opened first, so that the SET and the UPDATE share one session
+                await repo.Database.OpenConnectionAsync();
                 await repo.Database.ExecuteSqlRawAsync("SET statement_timeout = 5000");
 
                 // Single parameterized UPDATE for all given display names
@@ -299,7 +301,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 using var repo = _dataContextFactory.Create("UpdateAvmsHashPayloadAsync");
 
                 // The 5000 is in milliseconds, so the UPDATE below is cancelled by the server
-                // after 5 seconds instead of waiting on locks indefinitely.
+                // after 5 seconds instead of waiting on locks indefinitely. The connection is
+                // opened first, so that the SET and the UPDATE share one session.
+                await repo.Database.OpenConnectionAsync();
                 await repo.Database.ExecuteSqlRawAsync("SET statement_timeout = 5000");
 
                 // The interpolated values are sent as SQL parameters, not spliced into the

@@ -171,7 +171,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             result.Type = source.Type.ToString();
             result.Description = source.Description;
             result.IsActive = source.IsActive;
-            result.LastUpdated = DateTime.Now;
+            result.LastUpdated = DateTime.UtcNow;
             result.SetKindUtc();
 
             // ExecuteUpdateAsync sends one UPDATE straight to the database when awaited, without
@@ -183,7 +183,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 .SetProperty(p => p.Type, source.Type.ToString())
                 .SetProperty(p => p.Description, source.Description)
                 .SetProperty(p => p.IsActive, source.IsActive)
-                .SetProperty(p => p.LastUpdated, DateTime.Now));
+                .SetProperty(p => p.LastUpdated, result.LastUpdated));
 
             await repo.SaveChangesAsync();
             // The returned entity carries the values assigned above; it is not reread from the

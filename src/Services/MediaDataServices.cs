@@ -38,8 +38,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
         {
             // The timestamp is set on the caller's instance before any context exists; the same
             // instance is returned.
-            model.CreateDate = DateTime.Now;
-            model.CreateDate.SetKindUtc();
+            model.CreateDate = DateTime.UtcNow;
 
             await using var repo = _dataContextFactory.Create(nameof(AddAsync));
             await repo.Medias.AddAsync(model);
@@ -116,17 +115,15 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 result.Type = model.Type.ToString();
                 result.Description = model.Description;
 
-                result.LastUpdate = DateTime.Now;
-                result.LastUpdate.SetKindUtc();
+                result.LastUpdate = DateTime.UtcNow;
 
                 // Update marks every property modified, so all columns are written, not only the
                 // ones changed here.
                 repo.Medias.Update(result);
                 await repo.SaveChangesAsync();
 
-                // The caller's model is returned, not the stored entity, so its fields may differ
-                // from the saved row.
-                return Response<Media?>.Success(model, "", nameof(UpdateAsync));
+                // The stored entity is returned, with the saved fields and dates.
+                return Response<Media?>.Success(result, "", nameof(UpdateAsync));
             }
             catch (Exception ex)
             {

@@ -51,9 +51,9 @@ public class MediaPropertyDataServices : IMediaPropertyDataServices
     {
         try
         {
-            // CreateDate is stamped here with local server time, so any value the caller supplied
-            // is overwritten.
-            model.CreateDate = DateTime.Now;
+            // CreateDate is stamped here with the UTC time, so any value the caller supplied is
+            // overwritten.
+            model.CreateDate = DateTime.UtcNow;
 
             await using var repo = _dataContextFactory.Create(nameof(AddAsync));
             
@@ -111,7 +111,7 @@ public class MediaPropertyDataServices : IMediaPropertyDataServices
             mediaProperty.Longitude = model.Longitude;
             mediaProperty.Description = model.Description;
             mediaProperty.IsActive = model.IsActive;
-            mediaProperty.LastUpdate.SetKindUtc();
+            mediaProperty.LastUpdate = DateTime.UtcNow;
 
             // Update marks every column as modified, so all copied fields are written even if
             // unchanged.
@@ -151,7 +151,7 @@ public class MediaPropertyDataServices : IMediaPropertyDataServices
             mediaProperty.Longitude = model.Longitude;
             mediaProperty.Description = model.Description;
             mediaProperty.IsActive = model.IsActive;
-            mediaProperty.LastUpdate.SetKindUtc();
+            mediaProperty.LastUpdate = DateTime.UtcNow;
 
             repo.MediaProperties.Update(mediaProperty);
 

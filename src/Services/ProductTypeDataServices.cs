@@ -272,6 +272,10 @@ public class ProductTypeDataServices : IProductTypeDataServices
     /// </summary>
     private static void ResetIdSequence(TransitwareAssetDataContext repo)
     {
+        // The table stays locked until the reset commits: a create waits for it, and the highest
+        // id is read only after every uncommitted create has ended.
+        using var transaction = repo.Database.BeginTransaction();
+        repo.Database.ExecuteSqlRaw("LOCK TABLE asset.product_type IN EXCLUSIVE MODE");
         var lastProductTypeId = repo.ProductTypes.Select(x => (int?)x.Id).Max() ?? 0;
 
         // Opening the connection explicitly keeps it open for the raw command; EF would otherwise
@@ -285,10 +289,13 @@ public class ProductTypeDataServices : IProductTypeDataServices
 
             repo.Database.CloseConnection();
         }
+        transaction.Commit();
     }
 
     private static async Task ResetIdSequenceAsync(TransitwareAssetDataContext repo)
     {
+        await using var transaction = await repo.Database.BeginTransactionAsync();
+        await repo.Database.ExecuteSqlRawAsync("LOCK TABLE asset.product_type IN EXCLUSIVE MODE");
         var lastProductTypeId = repo.ProductTypes.Select(x => (int?)x.Id).Max() ?? 0;
 
         await repo.Database.OpenConnectionAsync();
@@ -301,5 +308,6 @@ public class ProductTypeDataServices : IProductTypeDataServices
 
         // Closes the connection opened above; EF tracks explicit opens and closes in pairs.
         await repo.Database.CloseConnectionAsync();
+        await transaction.CommitAsync();
     }
 }

@@ -106,7 +106,8 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 // A duplicate inserted by someone else between this lookup and the insert below
                 // raises a new unique violation. That is caught here and returned as an error,
                 // with no further retry.
-                var newItems = proofOfPlays.Where(p => !existingIds.Contains(p.Id)).ToList();
+                // An id repeated within the batch is inserted once, from its first item.
+                var newItems = proofOfPlays.Where(p => !existingIds.Contains(p.Id)).DistinctBy(p => p.Id).ToList();
                 if (newItems.Any())
                 {
                     TryBulkInsert(newItems);
@@ -182,11 +183,11 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                             campaign_id,
                             COUNT(*) FILTER (
                                 WHERE EXTRACT(week FROM COALESCE(start_ts, stop_ts)) = EXTRACT(week FROM CURRENT_DATE)
-                                AND EXTRACT(year FROM COALESCE(start_ts, stop_ts)) = EXTRACT(year FROM CURRENT_DATE)
+                                AND EXTRACT(isoyear FROM COALESCE(start_ts, stop_ts)) = EXTRACT(isoyear FROM CURRENT_DATE)
                             ) AS current_week,
                             COUNT(*) FILTER (
                                 WHERE EXTRACT(week FROM COALESCE(start_ts, stop_ts)) = EXTRACT(week FROM CURRENT_DATE - interval '1 week')
-                                AND EXTRACT(year FROM COALESCE(start_ts, stop_ts)) = EXTRACT(year FROM CURRENT_DATE - interval '1 week')
+                                AND EXTRACT(isoyear FROM COALESCE(start_ts, stop_ts)) = EXTRACT(isoyear FROM CURRENT_DATE - interval '1 week')
                             ) AS last_week
                         FROM data
                         GROUP BY campaign_id
@@ -239,11 +240,11 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             {
                 AddListFilterParameters(countCmd, filters);
                 // The scalar from COUNT(*) is converted to int. For example, 45 rows with a page
-                // size of 20 gives 3 pages.
+                // size of 20 gives 3 pages; a page size of 0 or less puts every row on one page.
                 var totalCount = Convert.ToInt32(await countCmd.ExecuteScalarAsync());
 
                 result.TotalRecords = totalCount;
-                result.TotalPages = (int)Math.Ceiling(totalCount / (double)filters.PageSize);
+                result.TotalPages = filters.PageSize > 0 ? (int)Math.Ceiling(totalCount / (double)filters.PageSize) : Math.Min(totalCount, 1);
 
                 _logger.LogInformation("GetProofOfPlayDataAsync -> Count query: {count} records found in {elapsed}ms",
                     totalCount, countStopwatch.ElapsedMilliseconds);
@@ -335,8 +336,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 result.Data = await pagedDataTask;
 
                 result.TotalRecords = await countTask;
-                // For example, 45 groups with a page size of 20 gives 3 pages.
-                result.TotalPages = (int)Math.Ceiling(result.TotalRecords / (double)filters.PageSize);
+                // For example, 45 groups with a page size of 20 gives 3 pages; a page size of 0 or
+                // less puts every group on one page.
+                result.TotalPages = filters.PageSize > 0 ? (int)Math.Ceiling(result.TotalRecords / (double)filters.PageSize) : Math.Min(result.TotalRecords, 1);
 
                 stopwatch.Stop();
                 _logger?.LogInformation("Dashboard query completed in {Duration}ms (parallel execution)", stopwatch.ElapsedMilliseconds);
@@ -573,7 +575,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
             sql += @"
         GROUP BY campaign_id, vehicle_id_parsed, window_played, content_source
-        ORDER BY campaign_id";
+        ORDER BY campaign_id, vehicle_id_parsed, window_played, content_source";
 
             // A page size of 0 or less drops LIMIT and OFFSET and returns every group. The
             // @PageSize and @Offset parameters are still bound.
@@ -598,6 +600,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             GROUP BY 
                 campaign_id,
                 SPLIT_PART(vehicle_id, '-', 2),
+                window_played,
                 content_source
         ) AS grouped_data";
 
@@ -680,8 +683,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             WHERE 1=1";
 
             sql += BuildListWhereClause(filters);
+            // The id breaks ties, so rows made at the same time keep one order across pages.
             sql += @"
-            ORDER BY created_at DESC";
+            ORDER BY created_at DESC, id";
 
             // A page size of 0 or less returns all matching rows, newest first.
             if (filters.PageSize > 0)

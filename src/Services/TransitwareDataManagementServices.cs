@@ -46,13 +46,12 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
 
     public void RemoveAllStructures()
     {
-        // Dispose is only reached when no schema removal throws.
-        var dataContext = _repository.CreateSystemDataContext(nameof(RemoveAllStructures));
+        // The context is disposed also when a schema removal throws.
+        using var dataContext = _repository.CreateSystemDataContext(nameof(RemoveAllStructures));
         foreach (var schemaName in SchemaNames)
         {
             dataContext.RemoveAllStructures(schemaName);
         }
-        dataContext.Dispose();
     }
 
     public void RemoveStructure(string schemaName)
@@ -69,7 +68,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
         Assembly assembly = this.GetType().Assembly;
         var builder = new DatabaseScriptBuilder(assembly);
         var scriptFiles = builder.Build();
-        var dataContext = _repository.CreateSystemDataContext(nameof(CreateAllStructures));
+        using var dataContext = _repository.CreateSystemDataContext(nameof(CreateAllStructures));
         foreach (string schemaName in SchemaNames)
         {
             // Every schema must exist before the scripts run, because a script may reference
@@ -77,7 +76,6 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
             dataContext.EnsureSchemaExists(schemaName);
         }
         dataContext.RunDatabaseScripts(scriptFiles, false);
-        dataContext.Dispose();
         _logger.LogInformation("TransitwareDataManagementServices.CreateAllStructures - SchemaNames = [{schemaNames}] - Finished ", schemaNames);
     }
 

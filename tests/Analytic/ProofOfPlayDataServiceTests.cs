@@ -34,6 +34,10 @@ public class ProofOfPlayDataServiceTests(DatabaseFixture db) : IClassFixture<Dat
         var existing = await _service.GetExistingIdsAsync(["c1", "c3", "unknown"]);
         Assert.True(existing.IsSuccess, existing.Message);
         Assert.Equal(["c1", "c3"], existing.Value.Order());
+
+        // An id repeated in one batch is stored once.
+        Assert.True((await _service.CreateAsync([Play("c4", "OP-14-D1", "C", 100, 10), Play("c4", "OP-14-D1", "C", 100, 10)])).IsSuccess);
+        Assert.Equal(1L, db.Scalar("SELECT count(*) FROM analytic.proof_of_play WHERE id = 'c4'"));
     }
 
     [Fact]
@@ -79,10 +83,16 @@ public class ProofOfPlayDataServiceTests(DatabaseFixture db) : IClassFixture<Dat
             StartDate = DateTime.UnixEpoch.AddSeconds(1_000_500), EndDate = DateTime.UnixEpoch.AddSeconds(1_500_000)
         });
         Assert.Equal(["l1", "l4"], window.Data.Select(x => x.Id).Order());
-        Assert.Equal(0.75, window.TotalHours);
+        Assert.Equal((0.75, 1), (window.TotalHours, window.TotalPages));
         var after = await _service.GetProofOfPlayDataAsync(new ProofOfPlayDashboardFilterParams
             { Campaign = "LIST", StartDate = DateTime.UnixEpoch.AddSeconds(1_500_000) });
         Assert.Equal(["l2", "l3"], after.Data.Select(x => x.Id).Order());
+
+        // Plays made at the same time each show on exactly one page.
+        await _service.CreateAsync(Enumerable.Range(0, 40).Select(i => Play($"t{i}", "OP-1-D1", "TIES", 1_000, 10)).ToList());
+        var pages = await Task.WhenAll(Enumerable.Range(1, 8).Select(p => _service.GetProofOfPlayDataAsync(
+            new ProofOfPlayDashboardFilterParams { Campaign = "TIES", PageNumber = p, PageSize = 5 })));
+        Assert.Equal(40, pages.SelectMany(x => x.Data).Select(x => x.Id).Distinct().Count());
     }
 
     [Fact]
@@ -92,20 +102,26 @@ public class ProofOfPlayDataServiceTests(DatabaseFixture db) : IClassFixture<Dat
         [
             Play("g1", "A-301-D1", "GROUP", 5000, 1800, line: " 7 "), Play("g2", "B-301-D2", "GROUP", 4000, 1800, line: "3"),
             Play("g3", "A-301-D1", "GROUP", 6000, 3600, line: "7"), Play("g4", "A-302-D1", "GROUP", 9000, 600, source: "T"),
-            Play("g5", "A-303-D1", "GROUP", 90_000, 600)
+            Play("g5", "A-303-D1", "GROUP", 90_000, 600), Play("g6", "A-302-D1", "GROUP", 9000, 600, source: "T", window: "W2")
         ]);
-
-        var result = await _service.GetProofOfPlayGroupedAsync(new ProofOfPlayDashboardFilterParams
+        var filters = new ProofOfPlayDashboardFilterParams
         {
             Campaign = "GROUP", PageSize = 20,
             StartDate = DateTime.UnixEpoch, EndDate = DateTime.UnixEpoch.AddSeconds(10_000)
-        });
+        };
 
-        Assert.Equal((4, 2, 2.17, 2, 1), (result.TotalPlayed, result.TotalVehicles, result.TotalHours, result.TotalRecords, result.TotalPages));
+        var result = await _service.GetProofOfPlayGroupedAsync(filters);
+
+        Assert.Equal((5, 2, 2.33, 3, 1), (result.TotalPlayed, result.TotalVehicles, result.TotalHours, result.TotalRecords, result.TotalPages));
         var group = Assert.Single(result.Data, x => x.VehicleId == "301");
         Assert.Equal((4000, 9600, 3, 7200L, "3;7", "red"),
             (group.MinStartDate, group.MaxStopDate, group.TotalPlayed, group.TotalSeconds, group.RouteLines, group.RouteColors));
-        var other = Assert.Single(result.Data, x => x.VehicleId == "302");
+        var other = Assert.Single(result.Data, x => x.VehicleId == "302" && x.WindowPlayed == "W1");
         Assert.Equal(("T", "", ""), (other.ContentSource, other.RouteLines, other.RouteColors));
+
+        // A page size of 0 returns every group on one page.
+        filters.PageSize = 0;
+        var all = await _service.GetProofOfPlayGroupedAsync(filters);
+        Assert.Equal((3, 3, 1), (all.Data.Count, all.TotalRecords, all.TotalPages));
     }
 }

@@ -57,6 +57,11 @@ public class AssetTypeDataServicesTests(DatabaseFixture db) : IClassFixture<Data
         var unknown = Services.DeleteAssetType(9999);
         Assert.True(unknown.IsSuccess);
         Assert.False(unknown.Value);
+
+        // A create still uncommitted while a delete resets the sequence: its id is not handed out again.
+        Assert.True((await db.WhileUncommittedAsync("INSERT INTO asset.asset_type (config_id, built_year, overall_quantity) VALUES (1, 2020, 1)",
+            () => Services.DeleteAssetTypeAsync(next.Value.Id))).Value);
+        Assert.All(Enumerable.Range(0, 2), _ => Assert.True(Services.CreateAssetType(NewType("Delete")).IsSuccess));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Npgsql;
 using Prireto.Common.Core.Enums;
 using Prireto.Transitware.DataAccess.Domain.Asset;
 using Prireto.Transitware.DataAccess.PostgreSQL.Providers;
@@ -100,6 +101,22 @@ public class DisplayConfigurationTests(DisplayConfigurationDatabase db) : IClass
             """));
         var online = (await Services.GetByVehicleIdAsync("V4")).Value.Single(x => x.DisplayName == "d4-on");
         Assert.InRange(online.LastOnline!.Value, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+
+        // While another session locks the display, each update gives up after its 5 s statement timeout.
+        await using var other = new NpgsqlConnection(db.ConnectionString);
+        await other.OpenAsync();
+        await using var transaction = await other.BeginTransactionAsync();
+        await new NpgsqlCommand("SELECT 1 FROM asset.display WHERE display_name = 'd4-on' FOR UPDATE", other, transaction).ExecuteScalarAsync();
+        try
+        {
+            var results = await Task.WhenAll(Services.UpdateLastOnlineAsync(["d4-on"]), Services.UpdateAvmsHashPayloadAsync("d4-on", "hash-2"))
+                .WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.All(results, x => Assert.Equal(ResponseLevel.Error, x.ResponseLevel));
+        }
+        finally
+        {
+            await transaction.RollbackAsync();
+        }
     }
 
     [Fact]

@@ -75,6 +75,11 @@ public class ProductTypeDataServicesTests(ProductTypeDatabase db) : IClassFixtur
         Assert.True((await Services.DeleteProductTypeAsync(next.Value)).Value);
         Assert.Equal(next.Value.Id, Services.CreateProductType(NewType("dem")).Value.Id);
         Assert.Equal(ResponseLevel.Error, Services.GetProductTypeById(types[1].Id).ResponseLevel);
+
+        // A create still uncommitted while a delete resets the sequence: its id is not handed out again.
+        Assert.True((await db.WhileUncommittedAsync("INSERT INTO asset.product_type (alias, category_id) VALUES ('dem', 2)",
+            () => Services.DeleteProductTypeAsync(next.Value))).Value);
+        Assert.All(Enumerable.Range(0, 2), _ => Assert.True(Services.CreateProductType(NewType("dem")).IsSuccess));
     }
 
     [Fact]

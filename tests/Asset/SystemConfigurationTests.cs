@@ -78,6 +78,8 @@ public class SystemConfigurationTests(SystemConfigurationDatabase db) : IClassFi
         Assert.Equal(6, provider.GetTotalProducts(10, 1));
         Assert.Equal(0, provider.GetTotalProducts(10, null));
         Assert.Equal(0, provider.GetTotalProducts(30, 1));
+        // Callers on many threads share the memo.
+        Assert.True(Parallel.For(0, 100_000, i => Assert.Equal(i % 2 == 0 ? 6 : 0, provider.GetTotalProducts(i % 2 == 0 ? 10 : 1000 + i, 1))).IsCompleted);
 
         db.Scalar("INSERT INTO asset.system_configuration (id, config_id, product_type_id, quantity) VALUES (100, 30, 1, 9)");
         try

@@ -42,6 +42,14 @@ public class CctvUploadRequestDataServicesTests(DatabaseFixture db) : IClassFixt
         var unknown = await _service.GetLatestRequestAsync("S1-unknown", CctvUploadRequestType.Recording);
         Assert.Equal(ResponseLevel.Info, unknown.ResponseLevel);
         Assert.Null(unknown.Value.RequestId);
+
+        // Files that cannot be stored leave no request behind, so a later call stores it with its files.
+        db.Scalar("ALTER TABLE cctv.cctv_upload_request_file ADD CONSTRAINT file_size_known CHECK (file_size >= 0)");
+        var unknownSize = new Dictionary<string, long> { ["a.mp4"] = -1 };
+        Assert.Equal(ResponseLevel.Error, (await _service.SaveUploadRequestAsync(Request("S2", files: unknownSize))).ResponseLevel);
+        Assert.Equal(ResponseLevel.Error, _service.SaveUploadRequest(Request("S2", files: unknownSize)).ResponseLevel);
+        Assert.True((await _service.SaveUploadRequestAsync(Request("S2"))).IsSuccess);
+        Assert.Equal((1L, 1L), (Count("cctv_upload_request", "S2"), Count("cctv_upload_request_file", "S2")));
     }
 
     [Fact]

@@ -94,12 +94,16 @@ public class LexiconMapProviderTests(DatabaseFixture db) : IClassFixture<Databas
         var refreshed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(30));
         await using var context = db.PublicFactory.Create();
+        var calls = 0;
         var loop = context.RefreshLexiconMapAsync(async () =>
         {
+            // The first refresh fails; the listener goes on to the next notification.
+            if (Interlocked.Increment(ref calls) == 1) throw new InvalidOperationException("refresh failed");
             await provider.RefreshAsync();
             refreshed.TrySetResult();
         }, cancel.Token);
         await db.UntilListeningAsync("lexicon_map_changed");
+        await services.ImportAsync(new[] { Lexicon.Map("Rd.", "Road") }.ToAsyncEnumerable());
 
         var update = new LexiconMapUpdate { OldChars = "Pl.", NewChars = "Place", Type = LexiconMapType.Word, Description = "d", IsActive = false };
         var result = await services.UpdateAsync(id, update);
@@ -109,6 +113,7 @@ public class LexiconMapProviderTests(DatabaseFixture db) : IClassFixture<Databas
         Assert.Equal("Place", provider.Rules["PL."]);
         var stored = await services.GetByIdAsync(id);
         Assert.Equal(("Place", "Word", false), (stored.NewChars, stored.Type, stored.IsActive));
+        Assert.All([result.Value.LastUpdated, stored.LastUpdated], x => Assert.InRange(x, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)));
         Assert.Equal(ResponseLevel.Error, (await services.UpdateAsync(-1, update)).ResponseLevel);
 
         cancel.Cancel();

@@ -40,10 +40,14 @@ public class MediaDataServicesTests(DatabaseFixture db) : IClassFixture<Database
         Assert.Contains((await services.GetAllAsync()).Value, x => x.Id == id && x.Value == "logo.png");
 
         var update = new Media { Name = "logo2", Type = "Video", Value = "logo2.mp4", FileSize = 99, FileType = "video/mp4", Description = "new" };
-        Assert.True((await services.UpdateAsync(id, update)).IsSuccess);
+        var updated = await services.UpdateAsync(id, update);
+        Assert.True(updated.IsSuccess);
         var stored = (await services.GetByIdAsync(id)).Value;
         Assert.Equal(("logo2", "Video", "logo2.mp4", 99L, "video/mp4", "new"),
             (stored.Name, stored.Type, stored.Value, stored.FileSize, stored.FileType, stored.Description));
+        // The saved row comes back, and its dates are the UTC time of the add and the update.
+        Assert.Equal((id, stored.CreateDate), (updated.Value.Id, updated.Value.CreateDate));
+        Assert.All([stored.CreateDate, stored.LastUpdate], x => Assert.InRange(x, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)));
 
         Assert.True((await services.DeleteAsync(id)).IsSuccess);
         Assert.Equal(ResponseLevel.Error, (await services.GetByIdAsync(id)).ResponseLevel);
@@ -76,6 +80,7 @@ public class MediaPropertyDataServicesTests(DatabaseFixture db) : IClassFixture<
         Assert.Equal(("harbour-icon", "harbour-image"), (read.IconMedia.Name, read.ImageMedia.Name));
         Assert.Contains((await services.GetAllAsync()).Value, x => x.Id == id && x.IconMedia.Name == "harbour-icon");
 
+        db.Scalar($"UPDATE public.media_property SET last_update = '2000-01-01' WHERE id = {id}");
         var updated = await services.UpdateAsync(id, new MediaProperty
         {
             Category = "Poi", Name = "harbour2", IconMediaId = read.ImageMediaId, ImageMediaId = null, Latitude = 1.5, IsActive = false
@@ -83,6 +88,7 @@ public class MediaPropertyDataServicesTests(DatabaseFixture db) : IClassFixture<
         Assert.True(updated.IsSuccess);
         read = (await services.GetByIdAsync(id)).Value;
         Assert.Equal(("Poi", "harbour2", "harbour-image", 1.5, false), (read.Category, read.Name, read.IconMedia.Name, read.Latitude, read.IsActive));
+        Assert.InRange(read.LastUpdate, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         Assert.True(read.ImageMedia == null && read.Longitude == null);
 
         Assert.True((await services.DeleteAsync(id)).IsSuccess);

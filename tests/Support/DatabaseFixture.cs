@@ -66,6 +66,22 @@ public class DatabaseFixture : IDisposable
         return command.ExecuteScalar();
     }
 
+    /// <summary>
+    /// Starts the action while another session holds the statement uncommitted, commits it after the
+    /// action ends or a second has passed, then awaits the action.
+    /// </summary>
+    public async Task<T> WhileUncommittedAsync<T>(string sql, Func<Task<T>> action)
+    {
+        await using var connection = new NpgsqlConnection(ConnectionString);
+        await connection.OpenAsync();
+        await using var transaction = await connection.BeginTransactionAsync();
+        await new NpgsqlCommand(sql, connection, transaction).ExecuteNonQueryAsync();
+        var task = action();
+        await Task.WhenAny(task, Task.Delay(1000));
+        await transaction.CommitAsync();
+        return await task;
+    }
+
     public void Dispose()
     {
         NpgsqlConnection.ClearAllPools();

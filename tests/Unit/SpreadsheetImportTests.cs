@@ -38,8 +38,7 @@ public class SpreadsheetImportTests
         var dto = ImportAssetType("City / Regional / Night", "Retro", "100-105");
 
         Assert.Equal(4, dto.Id);
-        Assert.Equal("City", dto.ServiceType1);
-        Assert.Null(dto.ServiceType2);
+        Assert.Equal(("City", "Regional"), (dto.ServiceType1, dto.ServiceType2));
         Assert.Equal(2016, dto.BuiltYear);
         Assert.Equal(("North", "Volvo", "7900"), (dto.Concession, dto.Brand, dto.BrandType));
         Assert.Equal((100, 105, 6), (dto.MinVehicleNo, dto.MaxVehicleNo, dto.OverallQuantity));

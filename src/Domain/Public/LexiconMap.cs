@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Prireto.Transitware.DataAccess.Domain.Public;
 
 /// <summary>
@@ -15,7 +13,6 @@ public class LexiconMap : BaseDto
     public string Description { get; set; }
     public bool IsActive { get; set; }
 
-    /// <summary>Local time of the last change (written with DateTime.Now).</summary>
-    [Column(TypeName = "timestamp without time zone")]
-    public DateTime LastUpdated { get; set; } = DateTime.Now;
+    /// <summary>UTC time of the last change.</summary>
+    public DateTime LastUpdated { get; set; } = DateTime.UtcNow;
 }

@@ -1,5 +1,6 @@
 using Prireto.Common.DataAccess;
 using Prireto.Common.DataAccess.Domain;
+using Prireto.Transitware.DataAccess.Domain.Asset;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
@@ -13,10 +14,10 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Mappings.Public
         protected override void BaseConfigure(EntityTypeBuilder<Media> builder)
         {
             builder.ToTable("media");
-            // Both timestamps are stored without time zone, so values are written and read back
-            // with no offset applied.
-            builder.Property(x => x.CreateDate).HasColumnType("timestamp without time zone");
-            builder.Property(x => x.LastUpdate).HasColumnType("timestamp without time zone");
+            // Both timestamps are stored without time zone and hold UTC: written as the UTC clock,
+            // read back labelled as UTC.
+            builder.Property(x => x.CreateDate).AsUtcWithoutTimeZone();
+            builder.Property(x => x.LastUpdate).AsUtcWithoutTimeZone();
             builder.HasKey(b => b.Id);
         }
     }

@@ -1,5 +1,6 @@
 using Prireto.Common.DataAccess;
 using Prireto.Common.DataAccess.Domain;
+using Prireto.Transitware.DataAccess.Domain.Asset;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
@@ -13,9 +14,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Mappings.Public
             builder.HasKey(b => b.Id);
             builder.Property(p => p.IconMediaId).HasColumnName("icon_media_id");
             builder.Property(p => p.ImageMediaId).HasColumnName("image_media_id");
-            // Timestamps are stored without time zone, matching the media table.
-            builder.Property(x => x.CreateDate).HasColumnType("timestamp without time zone");
-            builder.Property(x => x.LastUpdate).HasColumnType("timestamp without time zone");
+            // Timestamps are stored without time zone and hold UTC, matching the media table.
+            builder.Property(x => x.CreateDate).AsUtcWithoutTimeZone();
+            builder.Property(x => x.LastUpdate).AsUtcWithoutTimeZone();
             // Icon and image are two separate one-to-many links to media, each with its own named
             // constraint so the two foreign keys stay distinct.
             builder.HasOne(p => p.IconMedia)

@@ -5,7 +5,7 @@ CREATE TABLE IF NOT EXISTS public.lexicon_map (
     type text,
     description text,
     is_active boolean NOT NULL,
-    last_updated timestamp without time zone NOT NULL,
+    last_updated timestamp with time zone NOT NULL,
     create_date timestamp with time zone NOT NULL DEFAULT now(),
     last_update timestamp with time zone NOT NULL DEFAULT now(),
     CONSTRAINT pk_lexicon_map PRIMARY KEY (id),
