@@ -1,5 +1,4 @@
 using Prireto.Common.Core;
-using Prireto.Common.Core.Extensions;
 using Prireto.Common.DataAccess.Domain;
 using Prireto.Common.DataAccess.Enums;
 using Prireto.Transitware.DataAccess.Interfaces;
