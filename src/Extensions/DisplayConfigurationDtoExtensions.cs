@@ -28,16 +28,16 @@ public static class DisplayConfigurationDtoExtensions
     /// A missing source vehicle id is stored as an empty string, while missing online check values
     /// stay null.
     /// </summary>
-    public static DisplayConfigurationDto ToDto(this DisplayConfiguration dto)
+    public static DisplayConfigurationDto ToDto(this DisplayConfiguration displayConfiguration)
     {
         return new DisplayConfigurationDto
         {
-            Id = dto.Id,
-            DisplayName = dto.DisplayName,
-            VehicleId = dto.VehicleId,
-            SourceVehicleId = dto.SourceVehicleId ?? "",
-            OnlineCheckMechanisms = dto.OnlineCheckMechanisms == null ? null : OnlineCheck.Format(dto.OnlineCheckMechanisms.Value),
-            OnlineCheckMatch = dto.OnlineCheckMatch == null ? null : dto.OnlineCheckMatch!.Value.ToString()
+            Id = displayConfiguration.Id,
+            DisplayName = displayConfiguration.DisplayName,
+            VehicleId = displayConfiguration.VehicleId,
+            SourceVehicleId = displayConfiguration.SourceVehicleId ?? "",
+            OnlineCheckMechanisms = displayConfiguration.OnlineCheckMechanisms == null ? null : OnlineCheck.Format(displayConfiguration.OnlineCheckMechanisms.Value),
+            OnlineCheckMatch = displayConfiguration.OnlineCheckMatch == null ? null : displayConfiguration.OnlineCheckMatch!.Value.ToString()
         };
     }
 }

@@ -61,9 +61,9 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 
 				// Files are written in a second SaveChanges, in the same transaction, so a failure
 				// here stores no request either and a later call with the same key saves it whole.
-				foreach (var fileList in uploadRequest.FileList)
+				foreach (var file in uploadRequest.FileList)
 				{
-					var fileDto = uploadRequest.ToCctvUploadRequestFileDto(fileList, dto.Id);
+					var fileDto = uploadRequest.ToCctvUploadRequestFileDto(file, dto.Id);
 					fileDto.SetKindUtc();
 
 					repo.UploadRequestFiles.Add(fileDto);
@@ -104,9 +104,9 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				// must exist before the file rows reference it.
 				await repo.SaveChangesAsync();
 
-				foreach (var fileList in uploadRequest.FileList)
+				foreach (var file in uploadRequest.FileList)
 				{
-					var fileDto = uploadRequest.ToCctvUploadRequestFileDto(fileList, dto.Id);
+					var fileDto = uploadRequest.ToCctvUploadRequestFileDto(file, dto.Id);
 					fileDto.SetKindUtc();
 
 					repo.UploadRequestFiles.Add(fileDto);
@@ -461,7 +461,7 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 
 	public Response<IList<CctvUploadRequestUpdate>> LoadRequestUpdates(string requestId, CctvUploadRequestType uploadRequestType)
 	{
-		using var factory = _factory.Create("LoadRequestUpdates");
+		using var repo = _factory.Create("LoadRequestUpdates");
 		
 		_logger.LogDebug("CctvUploadRequestDataServices -> LoadRequestUpdates -> RequestId = [{requestId}]. UploadRequestType = [{uploadRequestType}]",
 			requestId, uploadRequestType);
@@ -471,7 +471,7 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 		
 		// The RequestId filter runs first, then the first row with the given upload type is
 		// chosen.
-		var item = factory.UploadRequests
+		var item = repo.UploadRequests
 			.Where(x => string.Equals(x.RequestId, requestId))
 			.Include(x => x.FileList)
 			.Include(x => x.UpdateList)

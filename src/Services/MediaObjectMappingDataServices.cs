@@ -86,12 +86,12 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
             // FindAsync looks up by primary key; a missing id gives an error response, not an
             // exception.
-            var property = await context.MediaObjectMappings.FindAsync(id);
+            var mapping = await context.MediaObjectMappings.FindAsync(id);
 
-            if (property == null)
+            if (mapping == null)
                 return Response<bool>.Error("Media Object Mapping not found", "DeleteAsync");
 
-            context.MediaObjectMappings.Remove(property);
+            context.MediaObjectMappings.Remove(mapping);
             await context.SaveChangesAsync();
 
             return Response<bool>.Success(true, "", "DeleteAsync");

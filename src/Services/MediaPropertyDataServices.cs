@@ -36,14 +36,14 @@ public class MediaPropertyDataServices : IMediaPropertyDataServices
     {
         await using var repo = _dataContextFactory.Create(nameof(GetByIdAsync));
         
-        var response = await repo.MediaProperties.Include(p => p.IconMedia)
+        var mediaProperty = await repo.MediaProperties.Include(p => p.IconMedia)
             .Include(m => m.ImageMedia).FirstOrDefaultAsync(x => x.Id == id);
-        if (response is null)
+        if (mediaProperty is null)
         {
             return Response<MediaProperty>.Error("Media property not found", nameof(GetByIdAsync));
         }
 
-        return Response<MediaProperty>.Success(response, "", nameof(GetByIdAsync));
+        return Response<MediaProperty>.Success(mediaProperty, "", nameof(GetByIdAsync));
     }
 
     public async Task<Response<MediaProperty>> AddAsync(MediaProperty model)
@@ -76,13 +76,13 @@ public class MediaPropertyDataServices : IMediaPropertyDataServices
         
         // FindAsync looks up by primary key only. Unlike the Get methods, it loads no media
         // navigations.
-        var response = await repo.MediaProperties.FindAsync(id);
-        if (response == null)
+        var mediaProperty = await repo.MediaProperties.FindAsync(id);
+        if (mediaProperty == null)
         {
             return Response<bool>.Error("Media property not found", nameof(DeleteAsync));
         }
 
-        repo.MediaProperties.Remove(response);
+        repo.MediaProperties.Remove(mediaProperty);
         await repo.SaveChangesAsync();
 
         return Response<bool>.Success(true, "", nameof(DeleteAsync));

@@ -53,12 +53,12 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
                 // Every id in the request is reported as saved once the bulk insert returns
                 // without an exception.
-                var dd = new ProofOfPlayResponseData()
+                var responseData = new ProofOfPlayResponseData()
                 {
                     SuccessIds = proofOfPlays.Select(p => p.Id).ToList()
                 };
 
-                return Response<ProofOfPlayResponseData>.Success(dd);
+                return Response<ProofOfPlayResponseData>.Success(responseData);
             }
             catch (PostgresException ex) when (ex.SqlState == PostgresErrorCodes.UniqueViolation)
             {
@@ -112,11 +112,11 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 {
                     TryBulkInsert(newItems);
                 }
-                var dd = new ProofOfPlayResponseData()
+                var responseData = new ProofOfPlayResponseData()
                 {
                     SuccessIds = proofOfPlays.Select(p => p.Id).ToList()
                 };
-                return Response<ProofOfPlayResponseData>.Success(dd);
+                return Response<ProofOfPlayResponseData>.Success(responseData);
             }
             catch (Exception retryEx)
             {
@@ -253,10 +253,10 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // Execute SUMMARY query
             var summaryStopwatch = System.Diagnostics.Stopwatch.StartNew();
             var summaryQuery = BuildSummaryQuery(filters);
-            using (var countCmd = new NpgsqlCommand(summaryQuery, connection))
+            using (var summaryCmd = new NpgsqlCommand(summaryQuery, connection))
             {
-                AddListFilterParameters(countCmd, filters);
-                using var reader = await countCmd.ExecuteReaderAsync();
+                AddListFilterParameters(summaryCmd, filters);
+                using var reader = await summaryCmd.ExecuteReaderAsync();
 
                 // SUM returns null when no rows match, so both the seconds and the vehicle count
                 // fall back to zero.
@@ -277,15 +277,15 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // Execute PAGED DATA query
             var dataStopwatch = System.Diagnostics.Stopwatch.StartNew();
             var dataQuery = BuildListDataQuery(filters);
-            using (var countCmd = new NpgsqlCommand(dataQuery, connection))
+            using (var dataCmd = new NpgsqlCommand(dataQuery, connection))
             {
-                AddListFilterParameters(countCmd, filters);
-                countCmd.Parameters.AddWithValue("@PageSize", filters.PageSize);
+                AddListFilterParameters(dataCmd, filters);
+                dataCmd.Parameters.AddWithValue("@PageSize", filters.PageSize);
                 // Page numbers start at 1. For example, page 3 with a page size of 20 skips 40
                 // rows.
-                countCmd.Parameters.AddWithValue("@Offset", (filters.PageNumber - 1) * filters.PageSize);
+                dataCmd.Parameters.AddWithValue("@Offset", (filters.PageNumber - 1) * filters.PageSize);
 
-                using var reader = await countCmd.ExecuteReaderAsync();
+                using var reader = await dataCmd.ExecuteReaderAsync();
                 int rowCount = 0;
                 while (await reader.ReadAsync())
                 {

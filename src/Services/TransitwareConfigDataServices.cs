@@ -15,13 +15,13 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services;
 /// </summary>
 public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 {
-    private ITransitwareConfigDataContextFactory _repository;
+    private ITransitwareConfigDataContextFactory _dataContextFactory;
     private readonly ILogger<TransitwareConfigDataServices> _logger;
 
     public TransitwareConfigDataServices(ITransitwareConfigDataContextFactory configDataContextFactory,
         ILoggerFactory loggerFactory)
     {
-        _repository = configDataContextFactory;
+        _dataContextFactory = configDataContextFactory;
         _logger = loggerFactory.CreateLogger<TransitwareConfigDataServices>();
     }
 
@@ -29,13 +29,13 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 
     public IList<SoftwareProduct> LoadSoftwareProducts()
     {
-        using var repo = _repository.Create(nameof(LoadSoftwareProducts));
+        using var repo = _dataContextFactory.Create(nameof(LoadSoftwareProducts));
         return repo.SoftwareProducts.ToList().Select(item => item.ToSoftwareProduct()).ToList();
     }
 
     public async Task<IList<SoftwareProduct>> LoadSoftwareProductsAsync()
     {
-        await using var repo = _repository.Create(nameof(LoadSoftwareProductsAsync));
+        await using var repo = _dataContextFactory.Create(nameof(LoadSoftwareProductsAsync));
         return (await repo.SoftwareProducts.ToListAsync()).Select(item => item.ToSoftwareProduct()).ToList();
     }
 
@@ -43,7 +43,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 
     public IList<ConnectedEquipment> LoadConnectedEquipment()
     {
-        using var repo = _repository.Create(nameof(LoadConnectedEquipment));
+        using var repo = _dataContextFactory.Create(nameof(LoadConnectedEquipment));
         // The first ToList runs the query, so the mapping to domain objects happens in memory
         // rather than being translated to SQL.
         return repo.ConnectedEquipment.ToList().Select(item => item.ToConnectedEquipment()).ToList();
@@ -51,7 +51,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 
     public async Task<IList<ConnectedEquipment>> LoadConnectedEquipmentAsync()
     {
-        await using var repo = _repository.Create(nameof(LoadConnectedEquipmentAsync));
+        await using var repo = _dataContextFactory.Create(nameof(LoadConnectedEquipmentAsync));
         return (await repo.ConnectedEquipment.ToListAsync()).Select(item => item.ToConnectedEquipment()).ToList();
     }
 
@@ -62,7 +62,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
     /// </summary>
     public void SaveConnectedEquipment(IList<ConnectedEquipment> connectedEquipmentItems)
     {
-        using var repo = _repository.Create(nameof(SaveConnectedEquipment));
+        using var repo = _dataContextFactory.Create(nameof(SaveConnectedEquipment));
         foreach (var connectedEquipmentItem in connectedEquipmentItems)
         {
             var existingItem = repo.ConnectedEquipment.FirstOrDefault(item =>
@@ -80,7 +80,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
 
     public SoftwareProduct LoadSoftwareProductByProductNo(string productNo)
     {
-        using var repo = _repository.Create(nameof(LoadSoftwareProductByProductNo));
+        using var repo = _dataContextFactory.Create(nameof(LoadSoftwareProductByProductNo));
         var dbEntity = repo.SoftwareProducts.FirstOrDefault(item => item.ProductNo == productNo);
         return dbEntity?.ToSoftwareProduct();
     }
@@ -96,7 +96,7 @@ public class TransitwareConfigDataServices : ITransitwareConfigDataServices
             return string.Empty;
         }
 
-        using var repo = _repository.Create(nameof(GetBaseAddressBySerialNo));
+        using var repo = _dataContextFactory.Create(nameof(GetBaseAddressBySerialNo));
         var dbItem = repo.ConnectedEquipment.FirstOrDefault(item => item.SerialNo == serialNo);
         return dbItem != null ? dbItem.MqttAddress : string.Empty;
     }

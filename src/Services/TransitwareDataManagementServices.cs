@@ -15,13 +15,13 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services;
 /// </summary>
 public class TransitwareDataManagementServices : ITransitwareDataManagementServices
 {
-    private ITransitwareDataContextFactory _repository;
+    private ITransitwareDataContextFactory _dataContextFactory;
     private readonly ILogger<TransitwareDataManagementServices> _logger;
     public IList<string> SchemaNames;
     public TransitwareDataManagementServices(ITransitwareDataContextFactory dataContextFactory,
         ILoggerFactory loggerFactory)
     {
-        _repository = dataContextFactory;
+        _dataContextFactory = dataContextFactory;
         _logger = loggerFactory.CreateLogger<TransitwareDataManagementServices>();
         // Every bulk operation walks the schemas in this order.
         SchemaNames = new List<string> { "cctv", "config", "asset", "portal", "analytic", "public" };
@@ -37,7 +37,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
 
     public void RemoveAllData()
     {
-        using var dataContext = _repository.CreateSystemDataContext(nameof(RemoveAllData));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(RemoveAllData));
         foreach (string schemaName in SchemaNames)
         {
             dataContext.RemoveAllData(schemaName, false);
@@ -47,7 +47,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
     public void RemoveAllStructures()
     {
         // The context is disposed also when a schema removal throws.
-        using var dataContext = _repository.CreateSystemDataContext(nameof(RemoveAllStructures));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(RemoveAllStructures));
         foreach (var schemaName in SchemaNames)
         {
             dataContext.RemoveAllStructures(schemaName);
@@ -56,7 +56,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
 
     public void RemoveStructure(string schemaName)
     {
-        using var dataContext = _repository.CreateSystemDataContext(nameof(RemoveStructure));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(RemoveStructure));
         dataContext.RemoveAllStructures(schemaName);
     }
 
@@ -68,7 +68,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
         Assembly assembly = this.GetType().Assembly;
         var builder = new DatabaseScriptBuilder(assembly);
         var scriptFiles = builder.Build();
-        using var dataContext = _repository.CreateSystemDataContext(nameof(CreateAllStructures));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(CreateAllStructures));
         foreach (string schemaName in SchemaNames)
         {
             // Every schema must exist before the scripts run, because a script may reference
@@ -85,7 +85,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
         Assembly assembly = this.GetType().Assembly;
         var builder = new DatabaseScriptBuilder(assembly);
         var scriptFiles = builder.BuildBasedOnSchema(schemaName);
-        using var dataContext = _repository.CreateSystemDataContext(nameof(CreateStructure));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(CreateStructure));
         dataContext.EnsureSchemaExists(schemaName);
         dataContext.RunDatabaseScripts(scriptFiles, false);
         _logger.LogInformation("TransitwareDataManagementServices.CreateStructure - SchemaName = [{schemaName}] - Finished ", schemaName);
@@ -93,13 +93,13 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
 
     public void ExportAllData(string outputDir)
     {
-        using var dataContext = _repository.CreateSystemDataContext(nameof(ExportAllData));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(ExportAllData));
         dataContext.ExportAllData(SchemaName, outputDir);
     }
 
     public void ImportAllData(string outputDir)
     {
-        using var dataContext = _repository.CreateSystemDataContext(nameof(ImportAllData));
+        using var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(ImportAllData));
         dataContext.ImportAllData(SchemaName, outputDir);
     }
 
@@ -134,7 +134,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
             scriptFiles.Add(script);
         }
 
-        var dataContext = _repository.CreateSystemDataContext(nameof(PopulateStaticAssetData));
+        var dataContext = _dataContextFactory.CreateSystemDataContext(nameof(PopulateStaticAssetData));
         try
         {
             // The procedure call is added after every COPY, so it runs once the tables are filled.

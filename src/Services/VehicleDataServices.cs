@@ -49,9 +49,9 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
                 // All vehicles are staged on one context and written by a single save, so one
                 // failing row fails the whole batch; the vehicle cache is not updated here.
-                foreach (var s in vehicles)
+                foreach (var vehicle in vehicles)
                 {                  
-                    await DoSaveVehicleOnlyAsync(repo, s, includePropsFromOnboardingFile, includeDeviceLatestOnline);
+                    await DoSaveVehicleOnlyAsync(repo, vehicle, includePropsFromOnboardingFile, includeDeviceLatestOnline);
                 }
 
                 // Nothing reaches the database until this call; an empty list saves nothing and
