@@ -36,8 +36,8 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Providers
             // The total is returned as computed: a Refresh on another thread may clear the memo
             // at any time.
             var total = _totalProductsCache[(configId, productTypeId)] = _configurations
-                .Where((x => x.ConfigId == configId && x.ProductTypeId == productTypeId))
-                .Select((x => x.Quantity))
+                .Where(x => x.ConfigId == configId && x.ProductTypeId == productTypeId)
+                .Select(x => x.Quantity)
                 .Sum();
             
             return total;

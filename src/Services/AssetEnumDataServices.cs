@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Transactions;
-using Guid = System.Guid;
 using Prireto.Transitware.DataAccess.Domain.Asset;
 using System.Diagnostics;
 using Prireto.Common.Core;

@@ -219,7 +219,7 @@ public class CctvUploadRequestDataServices: ICctvUploadRequestDataServices
 				return Response<bool>.Success(true);
 			}
 						
-			return Response<bool>.Error($"Can't found request update with requestId = [{uploadRequestUpdate.RequestId}], uploadType = [{uploadRequestType}] ");;
+			return Response<bool>.Error($"Can't found request update with requestId = [{uploadRequestUpdate.RequestId}], uploadType = [{uploadRequestType}] ");
 			
 		}
 		catch (Exception ex)

@@ -40,7 +40,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // database.
             if (proofOfPlays == null || proofOfPlays.Count == 0)
             {
-                return Response<ProofOfPlayResponseData>.Success(new ProofOfPlayResponseData()); ;
+                return Response<ProofOfPlayResponseData>.Success(new ProofOfPlayResponseData());
             }
 
             try
@@ -65,8 +65,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
                 // Handle duplicates more intelligently
                 _logger.LogWarning("ProofOfPlayDataService.CreateAsync -> Duplicate key detected at {elapsed}ms",
                     stopwatch.ElapsedMilliseconds);
-                var ss = await HandleDuplicateInsertAsync(proofOfPlays, stopwatch);
-                return ss;
+                return await HandleDuplicateInsertAsync(proofOfPlays, stopwatch);
             }
             catch (Exception ex)
             {

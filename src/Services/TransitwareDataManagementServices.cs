@@ -121,7 +121,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
             var tableName = FileHelper.GetShortFileNameWithoutExtension(file);
             // Single quotes in the path are doubled so the SQL string literal stays intact. The
             // path is read by the database server, so the file must be reachable from there.
-            var sql = $"COPY {"asset"}.{tableName}({firstLine}) FROM '{absolutePath.Replace("'", "''")}' (FORMAT CSV, HEADER true, QUOTE '\"', ESCAPE '\\');";
+            var sql = $"COPY asset.{tableName}({firstLine}) FROM '{absolutePath.Replace("'", "''")}' (FORMAT CSV, HEADER true, QUOTE '\"', ESCAPE '\\');";
 
             var script = new Common.DataAccess.Domain.DatabaseScriptFile
             {
@@ -155,7 +155,7 @@ public class TransitwareDataManagementServices : ITransitwareDataManagementServi
         Assembly assembly = this.GetType().Assembly;
         var builder = new DatabaseScriptBuilder(assembly);
         // Builds the statement that calls the asset population procedure in the given schema.
-        string procScript = $"call {schemaName}.{"populate_product_properties"}()";
+        string procScript = $"call {schemaName}.populate_product_properties()";
 
         // Selects the embedded resource whose name contains the procedure name, ignoring case.
         return builder.BuildProcedure(x => x.Contains("populate_product_properties", StringComparison.InvariantCultureIgnoreCase), procScript);

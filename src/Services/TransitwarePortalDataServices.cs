@@ -129,31 +129,27 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // ExecuteUpdateAsync issues one UPDATE straight to the database for every row with
             // this request id, bypassing change tracking and SaveChanges; zero matches is not an
             // error.
-            var result = await repo.CctvRecordingDownloads.Where(x => x.RequestId == requestId)
+            await repo.CctvRecordingDownloads.Where(x => x.RequestId == requestId)
                 .ExecuteUpdateAsync(e => e.SetProperty(x => x.Status, status)
                     .SetProperty(x => x.Message, message)
                     .SetProperty(x => x.Progress, progress));
 
             // Read back after the update so the caller sees the new status; if several rows share
             // the request id only the first found is returned, and null when none match.
-            var history = await repo.CctvRecordingDownloads.FirstOrDefaultAsync(x => x.RequestId == requestId);
-
-            return history;
+            return await repo.CctvRecordingDownloads.FirstOrDefaultAsync(x => x.RequestId == requestId);
         }
 
         public async Task<CctvFlipbookHistoryDto> PatchStatusCctvFlipbookDownloadAsync(string requestId, string status, string message, string progress)
         {
             await using var repo = _portalDataContextFactory.Create();
 
-            var result = await repo.CctvFlipbookHistories.Where(x => x.RequestId == requestId)
+            await repo.CctvFlipbookHistories.Where(x => x.RequestId == requestId)
                 .ExecuteUpdateAsync(e => e.SetProperty(x => x.Status, status)
                     .SetProperty(x => x.Message, message)
                     .SetProperty(x => x.Progress, progress));
 
             // Same read-back as for recording downloads: null when no row has this request id.
-            var history = await repo.CctvFlipbookHistories.FirstOrDefaultAsync(x => x.RequestId == requestId);
-
-            return history;
+            return await repo.CctvFlipbookHistories.FirstOrDefaultAsync(x => x.RequestId == requestId);
         }
 
         public IList<DeviceCampaignInfo> LoadDeviceCampaigns()

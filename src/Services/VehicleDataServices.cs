@@ -129,9 +129,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             _logger.LogDebug(
                 "CreateVehicleAsync started");
 
-            var
-                stopwatch =
-                    new Stopwatch();
+            var stopwatch = new Stopwatch();
             stopwatch.Start();
 
             await using var repo = _transitwareDataContextFactory.Create(nameof(CreateVehicleAsync));
@@ -299,7 +297,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
             // An empty cache is reported as an error rather than as success with an empty list.
             return result.Count == 0
                 ? Response<IList<VehicleDto>>.Error("Vehicle data is empty", nameof(LoadVehiclesAsync))
-                : Response<IList<VehicleDto>>.Success((IList<VehicleDto>)result, null, nameof(LoadVehiclesAsync));
+                : Response<IList<VehicleDto>>.Success(result, null, nameof(LoadVehiclesAsync));
         }
 
         public async Task<PagedResult<VehicleDto>> LoadVehiclesAsync(DynamicFilterParams filterParams)
@@ -351,7 +349,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
             return result.Count == 0
                 ? Response<IList<VehicleDto>>.Error("Vehicle data is empty", nameof(FilterVehiclesAsync))
-                : Response<IList<VehicleDto>>.Success((IList<VehicleDto>)result, null, nameof(FilterVehiclesAsync));
+                : Response<IList<VehicleDto>>.Success(result, null, nameof(FilterVehiclesAsync));
         }
 
         public async Task<Response<IList<VehicleDto>>> FilterVehiclesAsync(string vehicleType)
@@ -362,7 +360,7 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
             return result.Count == 0
                 ? Response<IList<VehicleDto>>.Error("Vehicle data is empty", nameof(FilterVehiclesAsync))
-                : Response<IList<VehicleDto>>.Success((IList<VehicleDto>)result, null, nameof(FilterVehiclesAsync));
+                : Response<IList<VehicleDto>>.Success(result, null, nameof(FilterVehiclesAsync));
         }
 
         public async Task<Response<IList<VehicleDto>>> FilterVehiclesAsync(string vehicleType, IList<string> keywords)
@@ -375,16 +373,14 @@ namespace Prireto.Transitware.DataAccess.PostgreSQL.Services
 
             return result.Count == 0
                 ? Response<IList<VehicleDto>>.Error("Vehicle data is empty", nameof(FilterVehiclesAsync))
-                : Response<IList<VehicleDto>>.Success((IList<VehicleDto>)result, null, nameof(FilterVehiclesAsync));
+                : Response<IList<VehicleDto>>.Success(result, null, nameof(FilterVehiclesAsync));
         }
 
         public async Task<Response<VehicleDto>> GetVehicleByIdAsync(string id, bool includeAssetType = false)
         {
             try
             {
-                var result = await _vehicleProvider.GetVehicleByIdAsync(id);
-
-                return result;
+                return await _vehicleProvider.GetVehicleByIdAsync(id);
             }
             catch (Exception exception)
             {
